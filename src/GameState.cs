@@ -62,7 +62,7 @@ public class GameState
     /// Returns the cached list for the world, or a new empty list when the world or that list is
     /// absent, so callers never get null.
     /// </summary>
-    public List<Score> GetScores(string world, bool Global)
+    public List<Score> GetScores(string world, bool Global = true)
     {
         if (Worlds.ContainsKey(world))
         {
@@ -300,7 +300,7 @@ public class GameState
 	/// Coins only ever rise. Completion takes the new result on the first clear, then keeps the
 	/// best so far, so a Shield run never downgrades an earlier Full.
 	/// </summary>
-	public void Update (LevelConvo convo, int count, bool lostShield, bool Nightmare)
+	public void Update (LevelConvo convo, int count, bool lostShield, bool Nightmare = false)
 	{
 		Levels[convo.FullName].CoinCount = Mathf.Max(CoinCount(convo, Nightmare), count);
 		var score = lostShield ? Completion.Shield : (count >= convo.TotalCoins ? Completion.Full : Completion.Some);
@@ -411,7 +411,7 @@ public class GameState
 	/// <summary>
 	/// Null when the world has never been visited.
 	/// </summary>
-	public string GetCurrent(string world, bool nightmare)
+	public string GetCurrent(string world, bool nightmare = false)
 	{
 		if (Worlds.ContainsKey(world))
 		{
@@ -423,7 +423,7 @@ public class GameState
 	/// <summary>
 	/// These lookups throw KeyNotFoundException for a level missing from Levels.
 	/// </summary>
-	public bool Beaten (LevelConvo convo, bool Nightmare)
+	public bool Beaten (LevelConvo convo, bool Nightmare = false)
 	{
 		return Nightmare ? Levels[convo.FullName].NightmareBeaten : Levels[convo.FullName].Beaten;
 	}
@@ -438,7 +438,7 @@ public class GameState
 		return Levels[fullname].Beaten;
 	}
 
-	public int CoinCount (LevelConvo convo, bool Nightmare)
+	public int CoinCount (LevelConvo convo, bool Nightmare = false)
 	{
 		return Nightmare ? Levels[convo.FullName].NightmareCoinCount : Levels[convo.FullName].CoinCount;
 	}

@@ -115,7 +115,7 @@ public class MenuCam : MonoBehaviour
         SwipeHand.SetActive(Mobile);
 
         // The three worlds after the logo cards supply the talky data used by Talky.
-        Talky.talkies = Worlds.Skip(LogoCount).Take(3).Select(m => m.talky).ToList();
+        Talky.Talkies = Worlds.Skip(LogoCount).Take(3).Select(m => m.talky).ToList();
 
         Settings.Apply();
         Settings.Init();
@@ -210,7 +210,7 @@ public class MenuCam : MonoBehaviour
 
                 // A world counts as finished only if every level, beyond 40 included, has all
                 // coins and a Perfect completion.
-                finishTrial &= GameState.Instance.CoinCount(level) >= level.TotalCoins && GameState.Instance.CompletionLevel(level) == Completion.Perfect;
+                finishTrial &= GameState.Instance.CoinCount(level) >= level.TotalCoins && GameState.Instance.CompletionLevel(level) == Completion.Full;
                 worldCollected[i] += GameState.Instance.CoinCount(level);
                 nitemareCollected[i] += GameState.Instance.CoinCount(level, true);
                 collectedCoins += GameState.Instance.CoinCount(level);
@@ -700,6 +700,7 @@ public class MenuCam : MonoBehaviour
                                     level2 = Talky.AllLevels.Where(l => l.WorldName == world).FirstOrDefault().FullName;
                                 }
                                 Talky.CurrentWorld = world;
+                                Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == level2).Gun;
                                 load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(level2);
                                 // Activation is held back until the white fade finishes, so the
                                 // menu keeps running while the scene loads.

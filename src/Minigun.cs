@@ -39,7 +39,7 @@ public class Minigun : Player
             airframes = 0;
         }
         animator.SetBool("airborne", airframes > 1);
-		if (talky.State == Talky.TalkState.gone) {
+		if (talky.State == Talky.TalkyState.None) {
 			// A change of weapon skips the bullet cooldown so the first shot fires at once.
 			if (lastBullet <= 0 || changed) {
                 if (GUN || JUMP) {

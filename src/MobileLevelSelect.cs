@@ -112,7 +112,7 @@ public class MobileLevelSelect : BasicLevelSelect
                 Message.text = string.Empty;
                 DeathCount.text = string.Format(ScriptLocalization.PauseMenu.Deaths, dc);
                 var coins = GameState.Instance.CoinCount(levels[index], false);
-                AtomikCount.text = string.Format(ScriptLocalization.PauseMenu.Atomiks, coins + "/" + levels[index].Coins);
+                AtomikCount.text = string.Format(ScriptLocalization.PauseMenu.Atomiks, coins + "/" + levels[index].TotalCoins);
                 AtomikCount.color = coins > 0 ? Atomiks : Basic;
             }
             else

@@ -1178,13 +1178,13 @@ public abstract class Player : Rollider
 
                         var finisheds = talky.Levels.Take(40).Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins).Count();
 
-                        var beforesPerfects = talky.Levels.Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins && GameState.Instance.CompletionLevel(l) == Completion.Perfect).Count();
+                        var beforesPerfects = talky.Levels.Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins && GameState.Instance.CompletionLevel(l) == Completion.Full).Count();
                         Talky.CreditsOverride = talky.Current.FullName == "Lava/TheEnd" && !GameState.Instance.Beaten(talky.Current.FullName);
                         var beatens = talky.Levels.Take(40).Where(l => GameState.Instance.Beaten(l, false)).Count();
                         GameState.Instance.Update(talky.Current, BankedPoints, LostShield);
                         var newbeatens = talky.Levels.Take(40).Where(l => GameState.Instance.Beaten(l, false)).Count();
                         var newFinisheds = talky.Levels.Take(40).Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins).Count();
-                        var newPerfects = talky.Levels.Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins && GameState.Instance.CompletionLevel(l) == Completion.Perfect).Count();
+                        var newPerfects = talky.Levels.Where(l => GameState.Instance.CoinCount(l.FullName) >= l.TotalCoins && GameState.Instance.CompletionLevel(l) == Completion.Full).Count();
 
                         var afterUnlocks = Talky.UnlockedWorlds();
                         var newUnlock = afterUnlocks.Except(beforeUnlocks).FirstOrDefault();
@@ -1206,6 +1206,7 @@ public abstract class Player : Rollider
                             {
                                 marathonMode = true;
                                 var prevHigh = GameState.Instance.GetScore(talky.Current.WorldName);
+                                GameState.Instance.SetScore(talky.Current.WorldName, newScore);
                                 if (Social.localUser.authenticated)
                                     Social.ReportScore(newScore, GoogleBoards[talky.Current.WorldName], delegate (bool a) { Debug.Log("Score set: " + a); });
                                 // The points shown here use only this level's coins and deaths,
@@ -1250,7 +1251,7 @@ public abstract class Player : Rollider
                             {
                                 MenuCam.FinishedWorlds[2] = true;
                             }
-                            if (talky.Current.FullName == "Lunar/Omegastroid")
+                            if (talky.Current.FullName == "Lunar/OmegaBase")
                             {
                                 MenuCam.FinishedWorlds[1] = true;
                             }
@@ -1430,7 +1431,7 @@ public abstract class Player : Rollider
         var current = talky.Current;
         if (current != null)
         {
-            score.SetValue(BankedPoints + CurrentPoints, current.Coins);
+            score.SetValue(BankedPoints + CurrentPoints, current.TotalCoins);
         }
     }
     /// <summary>
@@ -1443,7 +1444,7 @@ public abstract class Player : Rollider
         var current = talky.Current;
         if (current != null)
         {
-            score.SetValue(BankedPoints + CurrentPoints, current.Coins);
+            score.SetValue(BankedPoints + CurrentPoints, current.TotalCoins);
             if (BankedPoints + CurrentPoints >= current.TotalCoins)
             {
                 FinalCoin.pitch = ParticleCollision.pitch;

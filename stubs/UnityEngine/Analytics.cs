@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine (not the real engine): Analytics, which prints each custom event on one line.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            Debug.Log("Analytics: " + customEventName + " " + string.Join(" ", eventData.Select(e => e.Key + "=" + e.Value)));
+            return AnalyticsResult.Ok;
+        }
+    }
+}
