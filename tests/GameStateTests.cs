@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+/// <summary>GameState's rules, in-process, each test with its own save folder.</summary>
+public class GameStateTests : IDisposable
+{
+	static readonly FieldInfo instance = typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+	readonly string oldPath = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
+
+	public GameStateTests()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "gamestate-" + Guid.NewGuid().ToString("N")));
+		instance.SetValue(null, null);
+	}
+
+	public void Dispose()
+	{
+		instance.SetValue(null, null);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", oldPath);
+	}
+
+	static LevelConvo Level(string name)
+	{
+		return Talky.AllLevels.First(l => l.FullName == name);
+	}
+
+	static T Field<T>(GameState state, string name)
+	{
+		return (T)typeof(GameState).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(state);
+	}
+
+	[Fact]
+	public void UpdateKeepsTheBestCompletionAndNeverLowersCoins()
+	{
+		var state = new GameState();
+		var level = Level("Funtown/Funtown02");
+		state.Update(level, 2, true);
+		Assert.Equal(Completion.Shield, state.CompletionLevel(level));
+		state.Update(level, level.TotalCoins, false);
+		state.Update(level, 1, true);
+		Assert.Equal(Completion.Full, state.CompletionLevel(level));
+		Assert.Equal(level.TotalCoins, state.CoinCount(level));
+		Assert.True(state.Beaten(level));
+	}
+
+	[Fact]
+	public void DieReportsTheHundredthDeath()
+	{
+		var state = new GameState();
+		var level = Level("Funtown/Funtown01");
+		Assert.DoesNotContain(true, Enumerable.Range(0, 99).Select(i => state.Die(level)).ToList());
+		Assert.True(state.Die(level));
+	}
+
+	[Fact]
+	public void SanitizeCapsCoinsAndAddsMissingLevels()
+	{
+		var state = new GameState();
+		var level = Level("Funtown/Funtown02");
+		state.Update(level, 99, false);
+		Field<LevelDictionary>(state, "Levels").Remove("Lava/Lava03");
+		state.Sanitize();
+		Assert.Equal(level.TotalCoins, state.CoinCount(level));
+		Assert.False(state.Beaten("Lava/Lava03"));
+	}
+
+	[Fact]
+	public void UnlockEverythingLeavesTheOmegaLevelsLocked()
+	{
+		var state = new GameState();
+		var omegas = new[] { "Funtown/Omegalith", "Lunar/OmegaBase", "Lava/Omegaton" };
+		state.UnlockEverything(Talky.AllLevels);
+		Assert.All(Talky.AllLevels, l => Assert.Equal(!omegas.Contains(l.FullName), state.Beaten(l)));
+		Assert.All(Talky.AllLevels, l => Assert.Equal(omegas.Contains(l.FullName) ? 0 : l.TotalCoins, state.CoinCount(l)));
+	}
+
+	[Fact]
+	public void SetScoreKeepsOnlyANewBestAndItsHash()
+	{
+		var state = new GameState();
+		Func<string> hash = () => Field<WorldDictionary>(state, "Worlds")["Lunar"].Session;
+		state.SetScore("Lunar", 1200);
+		var first = hash();
+		state.SetScore("Lunar", 800);
+		Assert.Equal(1200, state.GetScore("Lunar"));
+		Assert.Equal(first, hash());
+		state.SetScore("Lunar", 1500);
+		Assert.Equal(1500, state.GetScore("Lunar"));
+		Assert.NotNull(first);
+		Assert.NotEqual(first, hash());
+	}
+
+	[Fact]
+	public void SaveLoadsBackAndClearWipesIt()
+	{
+		var level = Level("Lunar/Lunar02");
+		GameState.Instance.Update(level, 3, true);
+		GameState.Instance.Die(level);
+		GameState.Instance.SetCurrent(level, false);
+		GameState.Instance.SetScore("Lunar", 700);
+		instance.SetValue(null, null);
+
+		var loaded = GameState.Instance;
+		Assert.Equal(3, loaded.CoinCount(level));
+		Assert.Equal(1, loaded.DeathCount(level));
+		Assert.Equal(Completion.Shield, loaded.CompletionLevel(level));
+		Assert.Equal("Lunar/Lunar02", loaded.GetCurrent("Lunar"));
+		Assert.Equal(700, loaded.GetScore("Lunar"));
+
+		loaded.Clear();
+		instance.SetValue(null, null);
+		Assert.Equal(0, GameState.Instance.CoinCount(level));
+		Assert.False(GameState.Instance.Beaten(level));
+		Assert.Null(GameState.Instance.GetCurrent("Lunar"));
+	}
+}
