@@ -251,6 +251,8 @@ public static class Scenes
 			player.collider2D = player.gameObject.AddComponent<Collider2D>();
 			player.collider2D.size = new Vector2(0.8f, 1.5f);
 			player.collider2D.offset = new Vector2(0, 0.75f);
+			// The body's own renderer (the Gravigun sets its flip on it).
+			player.gameObject.AddComponent<SpriteRenderer>();
 			player.spriterenderer = Add<SpriteRenderer>("Sprite", player.transform);
 			player.bulletSys = Add<ParticleSystem>("Bullets", player.transform, 0.6f, 0.8f);
 			player.bulletSys.transform.localRotation = Quaternion.Euler(0, 0, -90);
