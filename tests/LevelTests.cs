@@ -1,0 +1,287 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Playing a level: the jobs through the start, and the level rules in-process.</summary>
+public class LevelTests
+{
+	const string ToFuntown = "Return\n\nReturn\n\nReturn\n\nRightArrow\n30:\nReturn\n60:\n";
+	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+	static string Collected(Game game)
+	{
+		return string.Join(" ", Regex.Matches(game.Output, @"\] Collected: (\d+)").Select(m => m.Groups[1].Value));
+	}
+
+	[Fact]
+	public void MinigunRunsOverTheRampAndShootsDownFromAHop()
+	{
+		// No forward fire: the atomik at x = 10 falls only to the downward shots of the hop over it.
+		var game = new Game().Play(ToFuntown + "4:\n12: LeftShift\n620:\n");
+		Assert.Equal("0 1 0", Collected(game));
+		Assert.Contains("completed level=Funtown/Funtown01 attempts=0", game.Output);
+		Assert.Contains("== scene Funtown/Funtown02", game.Output);
+	}
+
+	[Fact]
+	public void GravigunFlipsGravityOntoTheRoofAndBack()
+	{
+		using (var level = new InLevel("Lunar/Lunar05"))
+		{
+			Assert.IsType<Gravigun>(level.P);
+			level.RunTo(65);
+			level.Run(3, KeyCode.LeftShift);
+			level.RunTo(90);
+			Assert.True(Physics.gravity.y > 0);
+			Assert.Equal(-2, level.P.GetComponent<SpriteRenderer>().material.GetFloat("flip"));
+			Assert.Equal(7.5f, level.P.transform.position.y, 1);   // under the roof at y = 9
+			level.Run(3, KeyCode.LeftShift);
+			level.Run(60);
+			Assert.True(Physics.gravity.y < 0);
+			Assert.Equal(0, level.P.transform.position.y, 1);
+			Assert.False(level.P.dead);
+		}
+	}
+
+	[Fact]
+	public void ShotAtomiksCountOnTheHudAndAreSavedAtTheGoal()
+	{
+		var game = new Game().Play(ToFuntown + "520: RightShift\n");
+		Assert.Equal("0 1 2", Collected(game));
+		Assert.Equal("2", game.Last("Total"));
+		Assert.Contains("{\"CoinCount\":2,", game.Save("savegame.json"));
+	}
+
+	[Fact]
+	public void SpikeTakesTheShieldKillZoneKillsAndTheRewindReturnsTheUnbankedAtomik()
+	{
+		var game = new Game().Play(ToFuntown + "107: RightShift\n14: LeftShift\n147: RightShift\n14: LeftShift\n400: RightShift\n");
+		Assert.Equal("0 1 2 1 2", Collected(game));
+		Assert.Contains("completed level=Funtown/Funtown01 attempts=1", game.Output);
+		Assert.Contains("{\"CoinCount\":2,\"NightmareCoinCount\":0,\"DeathCount\":1,", game.Save("savegame.json"));
+	}
+
+	[Fact]
+	public void RestartByKeyOrButtonEmptiesTheAtomiksAndBringsThemBack()
+	{
+		const string mobileToFuntown = "touch Began 640 360\ntouch Ended 640 360\ntouch Began 640 360\ntouch Ended 640 360\ntouch Began 640 360\ntouch Ended 640 360\ntouch Began 900 360\ntouch Ended 300 360\n30:\nReturn\n60:\n";
+		var play = "60: RightShift\n60:\n{0}\n60:\n40: RightShift\n";
+		Assert.Equal("0 1 0 1", Collected(new Game().Play(ToFuntown + string.Format(play, "Space"))));
+		Assert.Equal("0 1 0 1", Collected(new Game().Play(mobileToFuntown + string.Format(play, "click RestartButton"), true)));
+	}
+
+	[Fact]
+	public void FinishingTheWorldsLastLevelSavesNotifiesReportsAndGoesBackToTheMenu()
+	{
+		var game = new Game();
+		InLevel.WithSave(game.SaveDir, () =>
+		{
+			var levels = Talky.AllLevels.Where(l => l.WorldName == "Funtown").ToArray();
+			foreach (var level in levels.Take(39)) GameState.Instance.Update(level, 0, false);
+			GameState.Instance.SetCurrent(levels[39], false);
+		});
+		game.Play(ToFuntown + "600: RightShift\nReturn\n100:\n");
+		Assert.Contains("== scene Funtown/Funtown40", game.Output);
+		Assert.Equal(40, Regex.Matches(game.Save("savegame.json"), "\"Beaten\":true").Count);
+		Assert.Equal("NEW MODE UNLOCKED", game.Last("NotificationTitle"));
+		Assert.Contains("reported achievement ACHIEVEMENT_ID_BEAT_FUNTOWN", game.Output);
+		Assert.Contains("Analytics: completed level=Funtown/Funtown40 attempts=0", game.Output);
+		Assert.True(game.Output.LastIndexOf("== scene Menu") > game.Output.IndexOf("completed level=Funtown/Funtown40"));
+	}
+
+	class Body : Rollider
+	{
+		public int Bits(float x, float y, out int dir)
+		{
+			dir = 0;
+			return Collide(new Vector3(x, y), 0, ref dir);
+		}
+	}
+
+	[Fact]
+	public void CollideGivesTheBitsOfFloorRampAndWaterTiles()
+	{
+		try
+		{
+			var map = new GameObject("Map").AddComponent<LevelMap>();
+			map.palette = new TilePalette { types = new[] { 0, 1, 2, 4, 16, 8, 32 } };
+			map.width = 8;
+			map.height = 4;
+			map.tiles = new int[32];
+			map.tiles[0] = 1;       // floor at (0, 0)
+			map.tiles[2] = 2;       // ramp / at (2, 0)
+			map.tiles[4] = 3;       // ramp \ at (4, 0)
+			map.tiles[6] = 6;       // water at (6, 0)
+			map.tiles[26] = 4;      // ceiling ramps at (2, 3) and (4, 3)
+			map.tiles[28] = 5;
+			map.UpdateChunks();
+			var body = new GameObject("Body").AddComponent<Body>();
+			body.m = map;
+			body.collider2D = body.gameObject.AddComponent<Collider2D>();
+			body.collider2D.size = new Vector2(0.8f, 1.5f);
+			body.collider2D.offset = new Vector2(0, 0.75f);
+			int dir;
+			Assert.Equal(1, body.Bits(0.5f, 0.9f, out dir));
+			Assert.Equal(0, body.Bits(0.5f, 1, out dir));      // resting on it is no overlap
+			Assert.Equal(2, body.Bits(2.5f, 0.3f, out dir));
+			Assert.Equal(0, body.Bits(2.4f, 0.9f, out dir));   // above the slope line
+			Assert.Equal(4, body.Bits(4.5f, 0.3f, out dir));
+			Assert.Equal(0, body.Bits(4.6f, 0.9f, out dir));
+			Assert.Equal(16, body.Bits(2.5f, 1.8f, out dir));
+			Assert.Equal(8, body.Bits(4.5f, 1.8f, out dir));
+			Assert.Equal(0, body.Bits(6.5f, 0.5f, out dir));
+			Assert.Equal(2, dir);
+		}
+		finally
+		{
+			Engine.Reset();
+		}
+	}
+
+	[Fact]
+	public void MoveLandsOnTheFloorAndWrapsAroundALockedScreen()
+	{
+		using (var level = new InLevel("Funtown/Funtown10"))
+		{
+			var p = level.P;
+			Action<float, float> move = (y, vy) =>
+			{
+				p.transform.position = new Vector3(5, y);
+				p.vel = new Vector3(17, vy);
+				typeof(Player).GetMethod("Move", Any).Invoke(p, null);
+			};
+			move(0.2f, -30);
+			Assert.Equal(new Vector3(5 + 17 * Player.DeltaTime, 0.2f), p.transform.position);
+			Assert.Equal(0, p.vel.y);
+			Assert.True((bool)typeof(Player).GetField("ground", Any).GetValue(p));
+			move(10.3f, 0);
+			Assert.Equal(-11.7f, p.transform.position.y, 3);
+			move(-11.8f, 0);
+			Assert.Equal(10.2f, p.transform.position.y, 3);
+		}
+	}
+
+	[Fact]
+	public void ExclusiveInputGivesTheMostRecentButton()
+	{
+		using (var level = new InLevel("Funtown/Funtown01"))
+		{
+			var p = level.P;
+			Action<bool, bool, KeyCode[]> press = (gun, jump, keys) =>
+			{
+				Input.SetKeys(keys);
+				p.ExclusiveInput();
+				Assert.Equal((gun, jump), (p.GUN, p.JUMP));
+			};
+			press(true, false, new[] { KeyCode.RightShift });
+			press(false, true, new[] { KeyCode.RightShift, KeyCode.LeftShift });
+			press(false, true, new[] { KeyCode.RightShift, KeyCode.LeftShift });
+			press(true, false, new[] { KeyCode.RightShift });
+			press(false, true, new[] { KeyCode.LeftShift });
+			press(true, false, new[] { KeyCode.RightShift, KeyCode.LeftShift });
+		}
+	}
+
+	[Fact]
+	public void CheckpointBanksAndTheRewindBringsBackOnlyUnbankedAtomiks()
+	{
+		using (var level = new InLevel("Funtown/Funtown01"))
+		{
+			var p = level.P;
+			var atomiks = UnityEngine.Object.FindObjectsOfType<ParticleCollision>().OrderBy(a => a.transform.position.x).ToArray();
+			level.While(() => p.CurrentPoints == 0, KeyCode.RightShift);
+			level.RunTo(41);
+			Assert.Equal((1, 0), (p.BankedPoints, p.CurrentPoints));
+			level.While(() => p.CurrentPoints == 0, KeyCode.RightShift);
+			level.Run(40);   // the last bullets die out
+			p.Die(false);
+			level.While(() => p.dead);
+			Assert.Equal((1, 0), (p.BankedPoints, p.CurrentPoints));
+			Assert.False(atomiks[0].GetComponent<Collider2D>().enabled);
+			Assert.True(atomiks[1].GetComponent<Collider2D>().enabled);
+			Assert.Equal("1", p.score.collected[0].GetComponent<UnityEngine.UI.Text>().text);
+		}
+	}
+
+	[Fact]
+	public void HitInBasicModeTakesTheShieldFirst()
+	{
+		using (var level = new InLevel("Funtown/Funtown01"))
+		{
+			var p = level.P;
+			Assert.False(p.Hit());
+			Assert.Equal((1, false), (p.Hearts, p.dead));
+			level.Run(45);   // the invincibility runs out
+			Assert.True(p.Hit());
+			Assert.True(p.dead);
+			level.While(() => p.dead);
+			MenuCam.Mode = GameMode.Trial;
+			try { Assert.True(p.Hit()); }
+			finally { MenuCam.Mode = GameMode.Basic; }
+		}
+	}
+
+	/// <summary>A level scene built and started in this process, with its own save folder.</summary>
+	sealed class InLevel : IDisposable
+	{
+		public readonly Player P;
+
+		public InLevel(string name)
+		{
+			Fresh(Directory.CreateTempSubdirectory().FullName);
+			Engine.BuildScene = Scenes.Build;
+			Engine.CanBuildScene = Scenes.Exists;
+			Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == name).Gun;
+			SceneManager.LoadScene(name);
+			Engine.Step();
+			P = Player.Get();
+		}
+
+		public static void WithSave(string dir, Action write)
+		{
+			Fresh(dir);
+			try { write(); }
+			finally { Fresh(null); }
+		}
+
+		static void Fresh(string dir)
+		{
+			Engine.Reset();
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
+			typeof(GameState).GetField("instance", Any).SetValue(null, null);
+			Player.CurrentGun = "Minigun";
+			Player.Paused = Player.pauseRequest = false;
+		}
+
+		public void Run(int frames, params KeyCode[] keys)
+		{
+			for (int i = 0; i < frames; i++) Step(keys);
+		}
+
+		public void While(Func<bool> going, params KeyCode[] keys)
+		{
+			for (int i = 0; i < 1000 && going(); i++) Step(keys);
+		}
+
+		public void RunTo(float x)
+		{
+			While(() => P.transform.position.x < x);
+		}
+
+		static void Step(KeyCode[] keys)
+		{
+			Input.SetKeys(keys);
+			Engine.Step();
+		}
+
+		public void Dispose()
+		{
+			Fresh(null);
+		}
+	}
+}
