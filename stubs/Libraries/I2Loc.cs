@@ -9,7 +9,7 @@ namespace I2.Loc
     {
         static Dictionary<string, string> terms;
 
-        public static string CurrentLanguageCode { get; set; } = "en";
+        public static string CurrentLanguageCode { get; } = "en";
 
         // The term itself when it has no translation.
         public static string GetTranslation(string Term)

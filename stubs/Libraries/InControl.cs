@@ -12,7 +12,7 @@ namespace InControl
 {
     public enum Key
     {
-        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, Command, LeftCommand, RightCommand,
+        LeftShift, RightShift, Command, LeftCommand, RightCommand,
         Escape, Return, Tab, Space, Backspace, Home, LeftArrow, RightArrow, UpArrow, DownArrow,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Key0, Key1, Key2, Key3, Key4, Key5, Key6, Key7, Key8, Key9,
@@ -30,7 +30,6 @@ namespace InControl
         public abstract string Name { get; }
         public abstract string DeviceName { get; }
         internal abstract bool IsPressed { get; }
-        internal abstract bool WasPressed { get; }
         // "Key:LeftShift", "Key:A+LeftShift", "Device:LeftBumper": the saved form, also the identity.
         internal abstract string Descriptor { get; }
 
@@ -74,7 +73,6 @@ namespace InControl
         public override string Name { get { return string.Join(" + ", keys.Select(k => Spaced(k.ToString()))); } }
         public override string DeviceName { get { return "Keyboard"; } }
         internal override bool IsPressed { get { return keys.All(k => Codes(k).Any(c => Input.GetKey(c))); } }
-        internal override bool WasPressed { get { return IsPressed && keys.Any(k => Codes(k).Any(c => Input.GetKeyDown(c))); } }
         internal override string Descriptor { get { return "Key:" + string.Join("+", keys); } }
     }
 
@@ -87,7 +85,6 @@ namespace InControl
         public override string Name { get { return Spaced(control.ToString()); } }
         public override string DeviceName { get { return InputManager.pad.Name; } }
         internal override bool IsPressed { get { return InputManager.Held(control, true); } }
-        internal override bool WasPressed { get { return IsPressed && !InputManager.Held(control, false); } }
         internal override string Descriptor { get { return "Device:" + control; } }
     }
 
@@ -120,7 +117,6 @@ namespace InControl
         public string Name { get; }
         public ReadOnlyCollection<BindingSource> Bindings { get { return bindings.AsReadOnly(); } }
         public bool IsPressed { get { return bindings.Any(b => b.IsPressed); } }
-        public bool WasPressed { get { return bindings.Any(b => b.WasPressed); } }
         public bool IsListeningForBinding { get { return listenFrame >= 0; } }
 
         public void AddDefaultBinding(params Key[] keys) { AddBinding(new KeyBindingSource(keys)); }
@@ -159,7 +155,6 @@ namespace InControl
         internal readonly List<PlayerAction> actions = new List<PlayerAction>();
 
         public BindingListenOptions ListenOptions = new BindingListenOptions();
-        public ReadOnlyCollection<PlayerAction> Actions { get { return actions.AsReadOnly(); } }
 
         protected PlayerActionSet() { all.Add(this); }
 
@@ -225,9 +220,6 @@ namespace InControl
             ActiveDevice = pad;
             OnActiveDeviceChanged?.Invoke(pad);
         }
-
-        // Host API (not InControl's): the pad's name, e.g. "PlayStation Controller".
-        public static void SetDeviceName(string name) { pad.Name = name; }
     }
 
     // Checks every action that listens for a binding, once a frame.

@@ -16,10 +16,7 @@ namespace UnityEngine
         string state = "Base.run";
 
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { bools.TryGetValue(name, out var v); return v; }
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { floats.TryGetValue(name, out var v); return v; }
-        public void Play(string stateName) { state = stateName; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { nameHash = StringToHash(state) }; }
 
         // FNV-1a: the same string always gives the same id.
@@ -48,17 +45,7 @@ namespace UnityEngine
 
         public Keyframe[] keys
         {
-            get { return list.ToArray(); }
             set { list = new List<Keyframe>(value); list.Sort((a, b) => a.time.CompareTo(b.time)); }
-        }
-
-        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-        public int AddKey(Keyframe key)
-        {
-            var i = list.FindIndex(k => k.time > key.time);
-            if (i < 0) i = list.Count;
-            list.Insert(i, key);
-            return i;
         }
 
         public float Evaluate(float time)

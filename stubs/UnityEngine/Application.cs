@@ -4,8 +4,8 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum ScreenOrientation { LandscapeRight = 4 }
 
     public static class Application
     {
@@ -30,9 +30,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static int width { get; } = 1280;
+        public static int height { get; } = 720;
+        public static ScreenOrientation orientation { get; set; }
     }
 
     public static class SystemInfo
@@ -54,7 +54,6 @@ namespace UnityEngine
     {
         public static bool isDebugBuild => false;
         public static void Log(object message) => Console.WriteLine(message ?? "Null");
-        public static void LogWarning(object message) => Console.WriteLine(message ?? "Null");
         public static void LogError(object message) => Console.WriteLine(message ?? "Null");
     }
 }

@@ -50,7 +50,7 @@ namespace UnityEngine
                 if (op != null)
                 {
                     if (op.progress < 0.9f) op.progress = Math.Min(0.9f, op.progress + 0.45f);
-                    else if (op.allowSceneActivation) { pendingAsync = null; LoadNow(op.scene); op.progress = 1; op.isDone = true; }
+                    else if (op.allowSceneActivation) { pendingAsync = null; LoadNow(op.scene); op.progress = 1; }
                 }
                 Time.time += Time.deltaTime;
                 Time.unscaledTime += 1 / 60f;
@@ -336,8 +336,8 @@ namespace UnityEngine
                     }
                     else
                     {
-                        SendTo(a.gameObject, "OnCollisionEnter2D", new Collision2D(b));
-                        SendTo(b.gameObject, "OnCollisionEnter2D", new Collision2D(a));
+                        SendTo(a.gameObject, "OnCollisionEnter2D", new Collision2D());
+                        SendTo(b.gameObject, "OnCollisionEnter2D", new Collision2D());
                     }
                 }
             touching = now;

@@ -10,14 +10,13 @@ namespace UnityEngine
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Home = 278,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, RightCommand, LeftCommand,
+        RightShift = 303, LeftShift, RightCommand = 309, LeftCommand,
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position, deltaPosition;
         public float deltaTime;
         public TouchPhase phase;
@@ -30,8 +29,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !last.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && last.Contains(key);
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => held.Any(k => !last.Contains(k));
         public static Touch[] touches => (Touch[])current.Clone();
         public static int touchCount => current.Length;

@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public float emissionRate = 10, startSpeed = 5, startSize = 1, startLifetime = 5, time;
         public bool isPlaying => playing;
-        public int particleCount => particles.Count;
 
         public void Play() { playing = true; paused = false; }
         public void Stop() { playing = false; paused = false; }

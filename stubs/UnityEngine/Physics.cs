@@ -38,8 +38,5 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        internal Collision2D(Collider2D other) { collider = other; }
-        public Collider2D collider { get; }
-        public GameObject gameObject => collider.gameObject;
     }
 }

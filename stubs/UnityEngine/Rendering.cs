@@ -19,12 +19,8 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) { floats[name] = value; }
         public static void SetGlobalColor(string name, Color value) { colors[name] = value; }
         public static void SetGlobalTexture(string name, Texture value) { textures[name] = value; }
-        public static float GetGlobalFloat(string name) { floats.TryGetValue(name, out var v); return v; }
-        public static Color GetGlobalColor(string name) { colors.TryGetValue(name, out var v); return v; }
-        public static Texture GetGlobalTexture(string name) { textures.TryGetValue(name, out var v); return v; }
         public static void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
     }
 
     public class MaterialPropertyBlock
@@ -32,8 +28,6 @@ namespace UnityEngine
         internal Dictionary<string, object> values = new Dictionary<string, object>();
         public void SetFloat(string name, float value) { values[name] = value; }
         public void SetColor(string name, Color value) { values[name] = value; }
-        public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0; }
-        public Color GetColor(string name) { return values.TryGetValue(name, out var v) ? (Color)v : default(Color); }
     }
 
     public class Material : Object
@@ -47,10 +41,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { values[name] = value; }
         public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0; }
-        public void SetColor(string name, Color value) { values[name] = value; }
-        public Color GetColor(string name) { return values.TryGetValue(name, out var v) ? (Color)v : default(Color); }
         public void SetTexture(string name, Texture value) { values[name] = value; }
-        public Texture GetTexture(string name) { return values.TryGetValue(name, out var v) ? (Texture)v : null; }
     }
 
     public class Renderer : Component
@@ -66,7 +57,6 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get { return shared ?? (defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("Sprites/Default")))); }
-            set { shared = value; }
         }
 
         // The first read makes this renderer its own copy of the shared material, as in Unity.
@@ -77,7 +67,6 @@ namespace UnityEngine
                 if (sharedMaterial.owner != this) shared = new Material(sharedMaterial) { owner = this };
                 return shared;
             }
-            set { shared = value; }
         }
 
         // A 1x1 quad at the transform, scaled by its world scale.
@@ -91,19 +80,15 @@ namespace UnityEngine
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = new MaterialPropertyBlock { values = new Dictionary<string, object>(properties.values) }; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.values = new Dictionary<string, object>(block.values); }
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
     }
 
     public class Texture2D : Texture
@@ -112,12 +97,9 @@ namespace UnityEngine
 
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
             pixels = new Color[width * height];
         }
         public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 

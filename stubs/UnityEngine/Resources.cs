@@ -32,11 +32,5 @@ namespace UnityEngine
             }
             return cache[path] = o;
         }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            var o = Load(path);
-            return o is GameObject g && typeof(Component).IsAssignableFrom(typeof(T)) ? g.GetComponent<T>() : o as T;
-        }
     }
 }

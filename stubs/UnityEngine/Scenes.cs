@@ -6,7 +6,6 @@ namespace UnityEngine
         internal string scene;
         public bool allowSceneActivation = true;
         public float progress { get; internal set; }
-        public bool isDone { get; internal set; }
     }
 }
 

@@ -13,7 +13,7 @@ using UnityEngine.SocialPlatforms.Impl;
 namespace UnityEngine.SocialPlatforms
 {
     public enum UserScope { Global, FriendsOnly }
-    public enum TimeScope { Today, Week, AllTime }
+    public enum TimeScope { AllTime }
 
     public struct Range
     {
@@ -44,9 +44,9 @@ namespace UnityEngine.SocialPlatforms
     public interface ILeaderboard
     {
         string id { get; set; }
-        UserScope userScope { get; set; }
-        Range range { get; set; }
-        TimeScope timeScope { get; set; }
+        UserScope userScope { set; }
+        Range range { set; }
+        TimeScope timeScope { set; }
         IScore[] scores { get; }
         IScore localUserScore { get; }
         void LoadScores(Action<bool> callback);
@@ -55,7 +55,7 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.SocialPlatforms.GameCenter
 {
-    public class GameCenterPlatform { }
+    class GameCenterPlatform { }
 }
 
 namespace UnityEngine.SocialPlatforms.Impl

@@ -11,7 +11,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void Invoke() { foreach (var call in calls.ToArray()) call(); }
     }
 
@@ -19,7 +18,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public void Invoke(T0 arg0) { foreach (var call in calls.ToArray()) call(arg0); }
     }
 }
@@ -65,7 +63,7 @@ namespace UnityEngine.UI
 
     public struct SpriteState
     {
-        public Sprite highlightedSprite, pressedSprite, disabledSprite, selectedSprite;
+        public Sprite highlightedSprite, pressedSprite, disabledSprite;
     }
 
     public class Selectable : MonoBehaviour
@@ -83,9 +81,9 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public enum ToggleTransition { None, Fade }
+        public enum ToggleTransition { None }
         public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
+        public ToggleTransition toggleTransition;
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool m_IsOn;
         public bool isOn
