@@ -6,23 +6,28 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        static readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        static readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        static readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        static readonly HashSet<string> keywords = new HashSet<string>();
 
         public static Shader Find(string name)
         {
             if (!shaders.TryGetValue(name, out var shader)) shaders[name] = shader = new Shader { name = name };
             return shader;
         }
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
+        public static void SetGlobalFloat(string name, float value) { floats[name] = value; }
+        public static void SetGlobalColor(string name, Color value) { colors[name] = value; }
+        public static void SetGlobalTexture(string name, Texture value) { textures[name] = value; }
+        public static void EnableKeyword(string keyword) { keywords.Add(keyword); }
+        public static void DisableKeyword(string keyword) { keywords.Remove(keyword); }
     }
 
     public class MaterialPropertyBlock
     {
-        public void SetFloat(string name, float value) { }
-        public void SetColor(string name, Color value) { }
+        internal Dictionary<string, object> values = new Dictionary<string, object>();
+        public void SetFloat(string name, float value) { values[name] = value; }
+        public void SetColor(string name, Color value) { values[name] = value; }
     }
 
     public class Material : Object
@@ -44,6 +49,7 @@ namespace UnityEngine
         // A renderer given no material uses the engine's default sprite material, shared by all.
         static Material defaultMaterial;
         Material shared;
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
 
         public bool enabled = true;
         public string sortingLayerName = "Default";
@@ -73,7 +79,7 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { block = new MaterialPropertyBlock { values = new Dictionary<string, object>(properties.values) }; }
     }
 
     public class SpriteRenderer : Renderer
@@ -87,10 +93,13 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        Color[] pixels;
+
         public Texture2D(int width, int height)
         {
+            pixels = new Color[width * height];
         }
-        public void SetPixels(Color[] colors) { }
+        public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
