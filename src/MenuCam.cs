@@ -209,7 +209,7 @@ public class MenuCam : MonoBehaviour
                 }
 
                 // A world counts as finished only if every level, beyond 40 included, has all
-                // coins and a Perfect completion.
+                // coins and a Full completion.
                 finishTrial &= GameState.Instance.CoinCount(level) >= level.TotalCoins && GameState.Instance.CompletionLevel(level) == Completion.Full;
                 worldCollected[i] += GameState.Instance.CoinCount(level);
                 nitemareCollected[i] += GameState.Instance.CoinCount(level, true);
