@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -53,5 +56,76 @@ public class Game
 		var prefix = "] " + name + ": ";
 		var line = Output.Split('\n').LastOrDefault(l => l.Contains(prefix));
 		return line?.Substring(line.IndexOf(prefix) + prefix.Length).TrimEnd('\r');
+	}
+}
+
+/// <summary>
+/// The game in this process, for the rule tests: a fresh engine, save folder and game statics, put back on Dispose.
+/// </summary>
+public sealed class InProcess : IDisposable
+{
+	public Player P;
+
+	public InProcess(string saveDir = null, bool mobile = false)
+	{
+		Fresh(saveDir ?? Directory.CreateTempSubdirectory().FullName);
+		if (mobile) Application.platform = RuntimePlatform.Android;
+		Engine.BuildScene = Scenes.Build;
+		Engine.CanBuildScene = Scenes.Exists;
+	}
+
+	/// <summary>Builds and starts a level scene, with its gun set as a level's loader sets it.</summary>
+	public InProcess Level(string name)
+	{
+		Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == name).Gun;
+		SceneManager.LoadScene(name);
+		Engine.Step();
+		P = Player.Get();
+		return this;
+	}
+
+	/// <summary>Writes a save into dir through the game's own code.</summary>
+	public static void WithSave(string dir, Action write)
+	{
+		using (new InProcess(dir)) write();
+	}
+
+	static void Fresh(string dir)
+	{
+		Engine.Reset();
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
+		typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Application.platform = RuntimePlatform.LinuxPlayer;
+		Player.CurrentGun = "Minigun";
+		Player.Paused = Player.pauseRequest = false;
+		MenuCam.Mode = GameMode.Basic;
+		MenuCam.Playing = false;
+		Talky.Talkies = null;
+	}
+
+	public void Run(int frames, params KeyCode[] keys)
+	{
+		for (int i = 0; i < frames; i++) Step(keys);
+	}
+
+	public void While(Func<bool> going, params KeyCode[] keys)
+	{
+		for (int i = 0; i < 1000 && going(); i++) Step(keys);
+	}
+
+	public void RunTo(float x)
+	{
+		While(() => P.transform.position.x < x);
+	}
+
+	static void Step(KeyCode[] keys)
+	{
+		Input.SetKeys(keys);
+		Engine.Step();
+	}
+
+	public void Dispose()
+	{
+		Fresh(null);
 	}
 }

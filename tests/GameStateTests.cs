@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -8,18 +7,11 @@ using Xunit;
 public class GameStateTests : IDisposable
 {
 	static readonly FieldInfo instance = typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-	readonly string oldPath = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
-
-	public GameStateTests()
-	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "gamestate-" + Guid.NewGuid().ToString("N")));
-		instance.SetValue(null, null);
-	}
+	readonly InProcess game = new InProcess();
 
 	public void Dispose()
 	{
-		instance.SetValue(null, null);
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", oldPath);
+		game.Dispose();
 	}
 
 	static LevelConvo Level(string name)

@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Playing a level: the jobs through the start, and the level rules in-process.</summary>
@@ -31,7 +29,7 @@ public class LevelTests
 	[Fact]
 	public void GravigunFlipsGravityOntoTheRoofAndBack()
 	{
-		using (var level = new InLevel("Lunar/Lunar05"))
+		using (var level = new InProcess().Level("Lunar/Lunar05"))
 		{
 			Assert.IsType<Gravigun>(level.P);
 			level.RunTo(65);
@@ -79,7 +77,7 @@ public class LevelTests
 	public void FinishingTheWorldsLastLevelSavesNotifiesReportsAndGoesBackToTheMenu()
 	{
 		var game = new Game();
-		InLevel.WithSave(game.SaveDir, () =>
+		InProcess.WithSave(game.SaveDir, () =>
 		{
 			var levels = Talky.AllLevels.Where(l => l.WorldName == "Funtown").ToArray();
 			foreach (var level in levels.Take(39)) GameState.Instance.Update(level, 0, false);
@@ -146,7 +144,7 @@ public class LevelTests
 	[Fact]
 	public void MoveLandsOnTheFloorAndWrapsAroundALockedScreen()
 	{
-		using (var level = new InLevel("Funtown/Funtown10"))
+		using (var level = new InProcess().Level("Funtown/Funtown10"))
 		{
 			var p = level.P;
 			Action<float, float> move = (y, vy) =>
@@ -169,7 +167,7 @@ public class LevelTests
 	[Fact]
 	public void ExclusiveInputGivesTheMostRecentButton()
 	{
-		using (var level = new InLevel("Funtown/Funtown01"))
+		using (var level = new InProcess().Level("Funtown/Funtown01"))
 		{
 			var p = level.P;
 			Action<bool, bool, KeyCode[]> press = (gun, jump, keys) =>
@@ -190,7 +188,7 @@ public class LevelTests
 	[Fact]
 	public void CheckpointBanksAndTheRewindBringsBackOnlyUnbankedAtomiks()
 	{
-		using (var level = new InLevel("Funtown/Funtown01"))
+		using (var level = new InProcess().Level("Funtown/Funtown01"))
 		{
 			var p = level.P;
 			var atomiks = UnityEngine.Object.FindObjectsOfType<ParticleCollision>().OrderBy(a => a.transform.position.x).ToArray();
@@ -211,7 +209,7 @@ public class LevelTests
 	[Fact]
 	public void HitInBasicModeTakesTheShieldFirst()
 	{
-		using (var level = new InLevel("Funtown/Funtown01"))
+		using (var level = new InProcess().Level("Funtown/Funtown01"))
 		{
 			var p = level.P;
 			Assert.False(p.Hit());
@@ -221,67 +219,7 @@ public class LevelTests
 			Assert.True(p.dead);
 			level.While(() => p.dead);
 			MenuCam.Mode = GameMode.Trial;
-			try { Assert.True(p.Hit()); }
-			finally { MenuCam.Mode = GameMode.Basic; }
-		}
-	}
-
-	/// <summary>A level scene built and started in this process, with its own save folder.</summary>
-	sealed class InLevel : IDisposable
-	{
-		public readonly Player P;
-
-		public InLevel(string name)
-		{
-			Fresh(Directory.CreateTempSubdirectory().FullName);
-			Engine.BuildScene = Scenes.Build;
-			Engine.CanBuildScene = Scenes.Exists;
-			Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == name).Gun;
-			SceneManager.LoadScene(name);
-			Engine.Step();
-			P = Player.Get();
-		}
-
-		public static void WithSave(string dir, Action write)
-		{
-			Fresh(dir);
-			try { write(); }
-			finally { Fresh(null); }
-		}
-
-		static void Fresh(string dir)
-		{
-			Engine.Reset();
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
-			typeof(GameState).GetField("instance", Any).SetValue(null, null);
-			Player.CurrentGun = "Minigun";
-			Player.Paused = Player.pauseRequest = false;
-		}
-
-		public void Run(int frames, params KeyCode[] keys)
-		{
-			for (int i = 0; i < frames; i++) Step(keys);
-		}
-
-		public void While(Func<bool> going, params KeyCode[] keys)
-		{
-			for (int i = 0; i < 1000 && going(); i++) Step(keys);
-		}
-
-		public void RunTo(float x)
-		{
-			While(() => P.transform.position.x < x);
-		}
-
-		static void Step(KeyCode[] keys)
-		{
-			Input.SetKeys(keys);
-			Engine.Step();
-		}
-
-		public void Dispose()
-		{
-			Fresh(null);
+			Assert.True(p.Hit());
 		}
 	}
 }

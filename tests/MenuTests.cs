@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,8 +13,6 @@ public class MenuTests
 	const string SwipeLeft = "touch Began 900 300\ntouch Ended 600 300\n30:\n";
 	const string Board = "{\"Users\":{\"ace\":\"Ace\",\"rival\":\"Rival\"},\"Boards\":{\"LEADERBOARD_ID_FUNTOWN\":{\"ace\":9000,\"rival\":5000,\"local-player\":1200}},\"Achievements\":[\"ACHIEVEMENT_ID_X\"]}";
 
-	static readonly FieldInfo instance = typeof(GameState).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-
 	static string[] Shown(Game game, string name)
 	{
 		return game.Output.Split('\n').Where(l => l.Contains("] " + name + ": ")).Select(l => l.Substring(l.IndexOf(": ") + 2).TrimEnd('\r')).ToArray();
@@ -25,12 +22,7 @@ public class MenuTests
 	static Game Beaten(string prefs = null, string social = null)
 	{
 		var game = new Game();
-		var old = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", game.SaveDir);
-		instance.SetValue(null, null);
-		GameState.Instance.UnlockEverything(Talky.AllLevels);
-		instance.SetValue(null, null);
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", old);
+		InProcess.WithSave(game.SaveDir, () => GameState.Instance.UnlockEverything(Talky.AllLevels));
 		if (prefs != null) File.WriteAllText(Path.Combine(game.SaveDir, "prefs.json"), prefs);
 		if (social != null) File.WriteAllText(Path.Combine(game.SaveDir, "social.json"), social);
 		return game;
@@ -54,10 +46,7 @@ public class MenuTests
 	[Fact]
 	public void CreditsRollOnTheLastCard()
 	{
-		var old = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", new Game().SaveDir);
-		instance.SetValue(null, null);
-		try
+		using (new InProcess())
 		{
 			var host = new Host();
 			foreach (var line in (ToTitle + "RightArrow\n\nRightArrow\n\nRightArrow\n\nRightArrow\n600:").Split('\n')) host.Run(line);
@@ -65,14 +54,6 @@ public class MenuTests
 			Assert.True(credits.color.a > 0.99f);
 			// 10 s on the card: 1 s at the top, then 9 of the 40 s roll.
 			Assert.InRange(credits.rectTransform.anchorMin.y, 0.2f, 0.25f);
-		}
-		finally
-		{
-			Engine.Reset();
-			MenuCam.Playing = false;
-			Talky.Talkies = null;
-			instance.SetValue(null, null);
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", old);
 		}
 	}
 

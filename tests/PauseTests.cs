@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -85,31 +84,20 @@ public class PauseTests : IDisposable
 		return typeof(BasicLevelSelect).GetField(name, Any).GetValue(o);
 	}
 
-	static MobileLevelSelect OpenMobileMenu()
+	readonly InProcess game = new InProcess(mobile: true);
+
+	MobileLevelSelect OpenMobileMenu()
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pause-" + Guid.NewGuid().ToString("N"))).FullName);
-		typeof(GameState).GetField("instance", Any).SetValue(null, null);
-		Application.platform = RuntimePlatform.Android;
-		MenuCam.Mode = GameMode.Basic;
-		Player.Paused = Player.pauseRequest = false;
-		Engine.Reset();
-		Engine.BuildScene = Scenes.Build;
-		Engine.CanBuildScene = Scenes.Exists;
-		SceneManager.LoadScene("Funtown/Funtown01");
-		for (int i = 0; i < 5; i++) Engine.Step();
-		Player.Get().Pause();
-		for (int i = 0; i < 3; i++) Engine.Step();
+		game.Level("Funtown/Funtown01").Run(4);
+		game.P.Pause();
+		game.Run(3);
 		Assert.True(Player.Paused);
 		return (MobileLevelSelect)BasicLevelSelect.PauseMenu;
 	}
 
 	public void Dispose()
 	{
-		Player.Paused = Player.pauseRequest = false;
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		Engine.Reset();
-		typeof(GameState).GetField("instance", Any).SetValue(null, null);
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", null);
+		game.Dispose();
 	}
 
 	[Fact]
