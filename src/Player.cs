@@ -1206,9 +1206,9 @@ public abstract class Player : Rollider
                             {
                                 marathonMode = true;
                                 var prevHigh = GameState.Instance.GetScore(talky.Current.WorldName);
-                                GameState.Instance.SetScore(talky.Current.WorldName, newScore);
                                 if (Social.localUser.authenticated)
                                     Social.ReportScore(newScore, GoogleBoards[talky.Current.WorldName], delegate (bool a) { Debug.Log("Score set: " + a); });
+                                GameState.Instance.SetScore(talky.Current.WorldName, newScore);
                                 // The points shown here use only this level's coins and deaths,
                                 // while the counts before × are the run totals.
                                 score.AtomikScore.text = "<color=#7DFFA8FF>" + (coins) + "</color>" + " × " + atomPerDeath + " = " + (BankedPoints * atomPerDeath);

@@ -107,7 +107,8 @@ public class MenuTests
 	public void MarathonScoresEachLevelAndReportsTheHighScore()
 	{
 		// Holding the shot key, let go for one frame now and then: any key closes the score box after a level.
-		var game = Beaten().Play(ToFuntown + "UpArrow\n30:\nReturn\n60:\n" + string.Concat(Enumerable.Repeat("50: RightShift\n\n", 600)));
+		// An earlier best of 15,000 is on the board behind a rival's 30,000.
+		var game = Beaten(null, "{\"Boards\":{\"LEADERBOARD_ID_FUNTOWN\":{\"rival\":30000,\"local-player\":15000}}}").Play(ToFuntown + "UpArrow\n30:\nReturn\n60:\n" + string.Concat(Enumerable.Repeat("50: RightShift\n\n", 600)));
 		Assert.Equal("LEVEL SCORE <color=#7DFFA8FF>400</color>", Shown(game, "LevelScore").First());
 		Assert.Equal("TOTAL SCORE <color=#7DFFA8FF>1,400</color>", Shown(game, "TotalScore").Skip(1).First());
 		Assert.Equal("NEW HIGH SCORE!", game.Last("TrialBoxTitle"));
