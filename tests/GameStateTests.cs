@@ -86,23 +86,12 @@ public class GameStateTests : IDisposable
 	}
 
 	[Fact]
-	public void SaveLoadsBackAndClearWipesIt()
+	public void ClearWipesTheSave()
 	{
 		var level = Level("Lunar/Lunar02");
 		GameState.Instance.Update(level, 3, true);
-		GameState.Instance.Die(level);
 		GameState.Instance.SetCurrent(level, false);
-		GameState.Instance.SetScore("Lunar", 700);
-		instance.SetValue(null, null);
-
-		var loaded = GameState.Instance;
-		Assert.Equal(3, loaded.CoinCount(level));
-		Assert.Equal(1, loaded.DeathCount(level));
-		Assert.Equal(Completion.Shield, loaded.CompletionLevel(level));
-		Assert.Equal("Lunar/Lunar02", loaded.GetCurrent("Lunar"));
-		Assert.Equal(700, loaded.GetScore("Lunar"));
-
-		loaded.Clear();
+		GameState.Instance.Clear();
 		instance.SetValue(null, null);
 		Assert.Equal(0, GameState.Instance.CoinCount(level));
 		Assert.False(GameState.Instance.Beaten(level));

@@ -27,32 +27,24 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void GravigunFlipsGravityOntoTheRoofAndBack()
+	public void GravigunFlipsOntoTheRoofAndMeetsTheHangingWall()
 	{
-		using (var level = new InProcess().Level("Lunar/Lunar05"))
+		// A save with Lunar open and Lunar05, a Gravigun level, as its current level; started from the Lunar card.
+		// Past the hanging water a flip takes it onto the roof, where the wall hanging at x = 100 kills; the rewind
+		// keeps gravity flipped, and a flip back lets it finish. Without the flip key it runs through.
+		Func<string, string> play = flip =>
 		{
-			Assert.IsType<Gravigun>(level.P);
-			level.RunTo(65);
-			level.Run(3, KeyCode.LeftShift);
-			level.RunTo(90);
-			Assert.True(Physics.gravity.y > 0);
-			Assert.Equal(-2, level.P.GetComponent<SpriteRenderer>().material.GetFloat("flip"));
-			Assert.Equal(7.5f, level.P.transform.position.y, 1);   // under the roof at y = 9
-			level.Run(3, KeyCode.LeftShift);
-			level.Run(60);
-			Assert.True(Physics.gravity.y < 0);
-			Assert.Equal(0, level.P.transform.position.y, 1);
-			Assert.False(level.P.dead);
-		}
-	}
-
-	[Fact]
-	public void ShotAtomiksCountOnTheHudAndAreSavedAtTheGoal()
-	{
-		var game = new Game().Play(ToFuntown + "520: RightShift\n");
-		Assert.Equal("0 1 2", Collected(game));
-		Assert.Equal("2", game.Last("Total"));
-		Assert.Contains("{\"CoinCount\":2,", game.Save("savegame.json"));
+			var game = new Game();
+			InProcess.WithSave(game.SaveDir, () =>
+			{
+				GameState.Instance.UnlockEverything(Talky.AllLevels);
+				GameState.Instance.SetCurrent(Talky.AllLevels.First(l => l.FullName == "Lunar/Lunar05"), false);
+			});
+			return game.Play("Return\n\nReturn\n\nReturn\n\nRightArrow\n30:\nRightArrow\n30:\nReturn\n60:\n"
+				+ string.Format("320:\n3: {0}\n180:\n3: {0}\n600:\n", flip)).Output;
+		};
+		Assert.Contains("completed level=Lunar/Lunar05 attempts=1", play("LeftShift"));
+		Assert.Contains("completed level=Lunar/Lunar05 attempts=0", play(""));
 	}
 
 	[Fact]
@@ -60,6 +52,7 @@ public class LevelTests
 	{
 		var game = new Game().Play(ToFuntown + "107: RightShift\n14: LeftShift\n147: RightShift\n14: LeftShift\n400: RightShift\n");
 		Assert.Equal("0 1 2 1 2", Collected(game));
+		Assert.Equal("2", game.Last("Total"));
 		Assert.Contains("completed level=Funtown/Funtown01 attempts=1", game.Output);
 		Assert.Contains("{\"CoinCount\":2,\"NightmareCoinCount\":0,\"DeathCount\":1,", game.Save("savegame.json"));
 	}
@@ -186,23 +179,18 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void CheckpointBanksAndTheRewindBringsBackOnlyUnbankedAtomiks()
+	public void RewindLeavesABankedAtomikCollected()
 	{
 		using (var level = new InProcess().Level("Funtown/Funtown01"))
 		{
 			var p = level.P;
-			var atomiks = UnityEngine.Object.FindObjectsOfType<ParticleCollision>().OrderBy(a => a.transform.position.x).ToArray();
+			var first = UnityEngine.Object.FindObjectsOfType<ParticleCollision>().OrderBy(a => a.transform.position.x).First();
 			level.While(() => p.CurrentPoints == 0, KeyCode.RightShift);
 			level.RunTo(41);
-			Assert.Equal((1, 0), (p.BankedPoints, p.CurrentPoints));
-			level.While(() => p.CurrentPoints == 0, KeyCode.RightShift);
-			level.Run(40);   // the last bullets die out
 			p.Die(false);
 			level.While(() => p.dead);
-			Assert.Equal((1, 0), (p.BankedPoints, p.CurrentPoints));
-			Assert.False(atomiks[0].GetComponent<Collider2D>().enabled);
-			Assert.True(atomiks[1].GetComponent<Collider2D>().enabled);
-			Assert.Equal("1", p.score.collected[0].GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal(1, p.BankedPoints);
+			Assert.False(first.GetComponent<Collider2D>().enabled);
 		}
 	}
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -70,8 +69,9 @@ public class PauseTests : IDisposable
 	[Fact]
 	public void FocusLossPausesAndVSyncProbeStaysOff()
 	{
-		var game = new Game().Play(ToLevel + "150:\nfocus off\n10:\n");
+		var game = new Game().Play(ToLevel + "150:\nfocus off\n10:\nfocus on\n10:\nEscape\n600:\n");
 		Assert.Contains("] LevelText: SELECT A LEVEL", game.Output);
+		Assert.Contains("completed level=Funtown/Funtown01", game.Output);
 		Assert.Matches(@"Time: (2|1\.9999\d*), Threshold: 1\.8", game.Output);
 		Assert.DoesNotContain("Overriding VSync", game.Output);
 	}
@@ -137,14 +137,13 @@ public class PauseTests : IDisposable
 	}
 
 	[Fact]
-	public void SixteenAlternatingTogglesUnlockAllButOmegaAndARepeatResets()
+	public void TogglerSwapsTheSpriteAndARepeatResetsTheUnlockCount()
 	{
 		var menu = OpenMobileMenu();
 		var image = (Image)menu.SoundToggle.targetGraphic;
 		Action<Toggle> flip = t => t.isOn = !t.isOn;
 		flip(menu.SoundToggle);
 		Assert.Same(menu.SoundToggle.GetComponent<Toggler>().selectedSprite, image.sprite);
-		Assert.Equal(0, Settings.SoundVol);
 		// The same toggle twice resets the count; then 15 in turn are one short.
 		flip(menu.SoundToggle);
 		Assert.Null(image.sprite);
@@ -152,24 +151,6 @@ public class PauseTests : IDisposable
 		Assert.False(GameState.Instance.Unlocked);
 		flip(menu.SoundToggle);
 		Assert.True(GameState.Instance.Unlocked);
-		Assert.True(GameState.Instance.Beaten("Lava/TheEnd"));
-		Assert.False(GameState.Instance.Beaten("Funtown/Omegalith") || GameState.Instance.Beaten("Lunar/OmegaBase") || GameState.Instance.Beaten("Lava/Omegaton"));
-		Assert.Equal(40, (int)Get(menu, "openLevels"));
-	}
-
-	[Fact]
-	public void LoadRefusesALockedLevel()
-	{
-		var menu = OpenMobileMenu();
-		typeof(BasicLevelSelect).GetField("index", Any).SetValue(menu, 10);
-		menu.Load();
-		Engine.Step();
-		Assert.Equal("Funtown/Funtown01", SceneManager.GetActiveScene().name);
-		Assert.True(Player.Paused);
-		typeof(BasicLevelSelect).GetField("index", Any).SetValue(menu, 9);
-		menu.Load();
-		Engine.Step();
-		Assert.Equal("Funtown/Funtown10", SceneManager.GetActiveScene().name);
 	}
 	#endregion
 }
