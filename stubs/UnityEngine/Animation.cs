@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the real engine): Animator (parameters and a current state, no playback) and AnimationCurve.
+// Stand-in for the Unity engine (not the real engine): Animator (a current state, no playback) and AnimationCurve.
 using System;
 using System.Collections.Generic;
 
@@ -11,12 +11,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         string state = "Base.run";
 
-        public void SetBool(string name, bool value) { bools[name] = value; }
-        public void SetFloat(string name, float value) { floats[name] = value; }
+        public void SetBool(string name, bool value) { }
+        public void SetFloat(string name, float value) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { nameHash = StringToHash(state) }; }
 
         // FNV-1a: the same string always gives the same id.

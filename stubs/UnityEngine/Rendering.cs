@@ -6,28 +6,23 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        static readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        static readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        static readonly HashSet<string> keywords = new HashSet<string>();
 
         public static Shader Find(string name)
         {
             if (!shaders.TryGetValue(name, out var shader)) shaders[name] = shader = new Shader { name = name };
             return shader;
         }
-        public static void SetGlobalFloat(string name, float value) { floats[name] = value; }
-        public static void SetGlobalColor(string name, Color value) { colors[name] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { textures[name] = value; }
-        public static void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { keywords.Remove(keyword); }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalColor(string name, Color value) { }
+        public static void SetGlobalTexture(string name, Texture value) { }
+        public static void EnableKeyword(string keyword) { }
+        public static void DisableKeyword(string keyword) { }
     }
 
     public class MaterialPropertyBlock
     {
-        internal Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetFloat(string name, float value) { values[name] = value; }
-        public void SetColor(string name, Color value) { values[name] = value; }
+        public void SetFloat(string name, float value) { }
+        public void SetColor(string name, Color value) { }
     }
 
     public class Material : Object
@@ -49,7 +44,6 @@ namespace UnityEngine
         // A renderer given no material uses the engine's default sprite material, shared by all.
         static Material defaultMaterial;
         Material shared;
-        MaterialPropertyBlock block = new MaterialPropertyBlock();
 
         public bool enabled = true;
         public string sortingLayerName = "Default";
@@ -79,7 +73,7 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { block = new MaterialPropertyBlock { values = new Dictionary<string, object>(properties.values) }; }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class SpriteRenderer : Renderer
@@ -93,13 +87,8 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color[] pixels;
-
-        public Texture2D(int width, int height)
-        {
-            pixels = new Color[width * height];
-        }
-        public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
+        public Texture2D(int width, int height) { }
+        public void SetPixels(Color[] colors) { }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
