@@ -17,7 +17,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();       // creation order
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>(); // creation order
         internal static readonly List<Object> destroyQueue = new List<Object>();
-        internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         internal static string activeScene = "", pendingScene;
         internal static AsyncOperation pendingAsync;
         static int defer; // > 0 while a scene is built or a clone is assembled: no Awake/OnEnable yet
@@ -68,20 +67,13 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in objects.ToArray()) if (!g.m_Dead && g.transform.m_Parent == null) Kill(g);
-            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); prefabs.Clear(); touching.Clear();
+            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); touching.Clear();
             Resources.cache.Clear();
             prefabRoot = null; pendingScene = null; pendingAsync = null; activeScene = "";
             defer = 0; Frame = 0; QuitRequested = false;
             Time.time = Time.unscaledTime = 0; Time.timeScale = 1;
             Physics.gravity = new Vector3(0, -9.81f, 0);
             Input.SetKeys(new KeyCode[0]); Input.EndFrame();
-        }
-
-        public static void RegisterPrefab(string name, GameObject prefab)
-        {
-            if (prefab.transform.m_Parent == null) prefab.transform.SetParent(PrefabRoot.transform, false);
-            prefab.transform.root.gameObject.m_Keep = true;
-            prefabs[name] = prefab;
         }
 
         // An inactive root kept across loads: what sits under it is a prefab.

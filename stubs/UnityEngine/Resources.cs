@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the real engine): Resources.Load (registered prefabs, data files, blank placeholders) and TextAsset.
+// Stand-in for the Unity engine (not the real engine): Resources.Load (data files, blank placeholders) and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public static Object Load(string path)
         {
-            if (Engine.prefabs.TryGetValue(path, out var prefab) && prefab) return prefab;
             if (cache.TryGetValue(path, out var o) && o) return o;
             var dir = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path));
             var file = Directory.Exists(dir) ? Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path)) : null;
