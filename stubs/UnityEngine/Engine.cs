@@ -207,10 +207,10 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(src.name) { m_Active = src.m_Active };
+            var g = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { m_Active = src.m_Active };
             if (src.transform is RectTransform sr)
             {
-                var r = g.AddComponent<RectTransform>();
+                var r = (RectTransform)g.transform;
                 r.anchorMin = sr.anchorMin; r.anchorMax = sr.anchorMax; r.offsetMin = sr.offsetMin; r.offsetMax = sr.offsetMax;
                 r.pivot = sr.pivot; r.sizeDelta = sr.sizeDelta; r.anchoredPosition = sr.anchoredPosition;
             }

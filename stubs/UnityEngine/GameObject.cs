@@ -39,25 +39,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform) && !(transform is RectTransform)) return SwapToRect();
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (c is MonoBehaviour mb) Engine.Refresh(mb);
             return c;
-        }
-
-        // Replaces the Transform by a RectTransform in place, keeping parent, children and local values.
-        RectTransform SwapToRect()
-        {
-            var old = transform;
-            var rt = new RectTransform { m_GameObject = this, m_Parent = old.m_Parent, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
-            rt.m_Children.AddRange(old.m_Children);
-            foreach (var ch in rt.m_Children) ch.m_Parent = rt;
-            if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rt;
-            m_Components[0] = rt;
-            old.m_Dead = true;
-            return rt;
         }
 
         public T GetComponent<T>()
