@@ -10,15 +10,11 @@ namespace Steamworks
 
     public struct CSteamID
     {
-        // Individual public accounts: the account id in the low 32 bits.
-        const ulong Individual = 76561197960265728UL;
-        public ulong m_SteamID;
-        public AccountID_t GetAccountID() { return new AccountID_t { m_AccountID = (uint)(m_SteamID - Individual) }; }
-        internal static CSteamID Of(uint accountID) { return new CSteamID { m_SteamID = Individual + accountID }; }
+        public AccountID_t GetAccountID() { return new AccountID_t { m_AccountID = (uint)Animator.StringToHash(Social.localUser.id) }; }
     }
 
     public static class SteamUser
     {
-        public static CSteamID GetSteamID() { return CSteamID.Of((uint)Animator.StringToHash(Social.localUser.id)); }
+        public static CSteamID GetSteamID() { return new CSteamID(); }
     }
 }
