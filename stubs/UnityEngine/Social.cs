@@ -19,7 +19,6 @@ namespace UnityEngine.SocialPlatforms
     {
         public int from;
         public int count;
-        public Range(int fromValue, int valueCount) { from = fromValue; count = valueCount; }
     }
 
     public interface IUserProfile
@@ -85,7 +84,7 @@ namespace UnityEngine.SocialPlatforms.Impl
     {
         public string id { get; set; }
         public UserScope userScope { get; set; }
-        public Range range { get; set; } = new Range(1, 10);
+        public Range range { get; set; }
         public TimeScope timeScope { get; set; }
         public IScore[] scores { get; private set; } = new IScore[0];
         public IScore localUserScore { get; private set; }
@@ -115,8 +114,7 @@ namespace UnityEngine
             public List<string> Achievements = new List<string>();
         }
 
-        static readonly string playerName = Environment.GetEnvironmentVariable("PLAYER_NAME");
-        static readonly LocalUser user = new LocalUser { id = playerName ?? "local-player", userName = playerName ?? "You" };
+        static readonly LocalUser user = new LocalUser { id = "local-player", userName = "You" };
         static string loadedPath;
         static SocialStore store;
 
