@@ -7,14 +7,6 @@ public struct HSBColor
 {
     public float h, s, b, a;
 
-    public HSBColor(float h, float s, float b, float a)
-    {
-        this.h = h;
-        this.s = s;
-        this.b = b;
-        this.a = a;
-    }
-
     public HSBColor(Color c)
     {
         float max = Mathf.Max(c.r, Mathf.Max(c.g, c.b)), min = Mathf.Min(c.r, Mathf.Min(c.g, c.b));
