@@ -17,10 +17,4 @@ public class LeaderboardThing : MonoBehaviour, IPointerDownHandler, IPointerUpHa
 	{
 		Touched = false;
 	}
-
-	// Leaving the menu mid-press must not leave the board showing on return.
-	void OnDisable()
-	{
-		Touched = false;
-	}
 }
