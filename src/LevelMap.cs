@@ -12,14 +12,11 @@ public class LevelMap : MonoBehaviour
     public int height;
     public Vector2 origin;
     public int[] tiles;
-    [System.NonSerialized]
-    public LevelConvo Level;
     // The bits of every tile, rebuilt from tiles and palette by UpdateChunks.
     int[] bits;
 
     public void SetInitialState(LevelConvo level)
     {
-        Level = level;
     }
 
     public void UpdateChunks()
