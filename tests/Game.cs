@@ -74,10 +74,9 @@ public sealed class InProcess : IDisposable
 		Engine.CanBuildScene = Scenes.Exists;
 	}
 
-	/// <summary>Builds and starts a level scene, with its gun set as a level's loader sets it.</summary>
+	/// <summary>Builds and starts a level scene (a Minigun level).</summary>
 	public InProcess Level(string name)
 	{
-		Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == name).Gun;
 		SceneManager.LoadScene(name);
 		Engine.Step();
 		P = Player.Get();

@@ -27,16 +27,14 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, object> values;
         public Shader shader;
         internal Renderer owner;
 
-        public Material(Shader shader) { this.shader = shader; values = new Dictionary<string, object>(); }
-        public Material(Material source) { shader = source.shader; name = source.name; values = new Dictionary<string, object>(source.values); }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; name = source.name; }
 
-        public void SetFloat(string name, float value) { values[name] = value; }
-        public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0; }
-        public void SetTexture(string name, Texture value) { values[name] = value; }
+        public void SetFloat(string name, float value) { }
+        public void SetTexture(string name, Texture value) { }
     }
 
     public class Renderer : Component
