@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the real engine): renderers, materials, shaders and textures as plain value holders (nothing is drawn).
+// Stand-in for the Unity engine (not the real engine): renderers, materials, shaders and textures as plain stand-ins (nothing is drawn, no shader value is kept).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -28,10 +28,8 @@ namespace UnityEngine
     public class Material : Object
     {
         public Shader shader;
-        internal Renderer owner;
 
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; name = source.name; }
 
         public void SetFloat(string name, float value) { }
         public void SetTexture(string name, Texture value) { }
@@ -39,26 +37,20 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        // A renderer given no material uses the engine's default sprite material, shared by all.
+        // Every renderer uses the engine's default sprite material: no material keeps a value, so none is copied.
         static Material defaultMaterial;
-        Material shared;
 
         public bool enabled = true;
         public string sortingLayerName = "Default";
 
         public Material sharedMaterial
         {
-            get { return shared ?? (defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("Sprites/Default")))); }
+            get { return defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("Sprites/Default"))); }
         }
 
-        // The first read makes this renderer its own copy of the shared material, as in Unity.
         public Material material
         {
-            get
-            {
-                if (sharedMaterial.owner != this) shared = new Material(sharedMaterial) { owner = this };
-                return shared;
-            }
+            get { return sharedMaterial; }
         }
 
         // A 1x1 quad at the transform, scaled by its world scale.
