@@ -298,10 +298,18 @@ public class GameState
 
 	/// <summary>
 	/// Coins only ever rise. Completion takes the new result on the first clear, then keeps the
-	/// best so far, so a Shield run never downgrades an earlier Full.
+	/// best so far, so a Shield run never downgrades an earlier Full. A Nightmare run records only
+	/// its own coins and beaten flag.
 	/// </summary>
 	public void Update (LevelConvo convo, int count, bool lostShield, bool Nightmare = false)
 	{
+		if (Nightmare)
+		{
+			Levels[convo.FullName].NightmareCoinCount = Mathf.Max(CoinCount(convo, Nightmare), count);
+			Levels[convo.FullName].NightmareBeaten = true;
+			Save();
+			return;
+		}
 		Levels[convo.FullName].CoinCount = Mathf.Max(CoinCount(convo, Nightmare), count);
 		var score = lostShield ? Completion.Shield : (count >= convo.TotalCoins ? Completion.Full : Completion.Some);
 		if (!Levels[convo.FullName].Beaten)

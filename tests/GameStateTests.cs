@@ -36,6 +36,13 @@ public class GameStateTests : IDisposable
 		Assert.Equal(Completion.Full, state.CompletionLevel(level));
 		Assert.Equal(level.TotalCoins, state.CoinCount(level));
 		Assert.True(state.Beaten(level));
+		// A Nightmare clear counts apart from the normal one.
+		var other = Level("Funtown/Funtown03");
+		state.Update(other, 1, false, true);
+		Assert.Equal(1, state.CoinCount(other, true));
+		Assert.True(state.Beaten(other, true));
+		Assert.Equal(0, state.CoinCount(other));
+		Assert.False(state.Beaten(other));
 	}
 
 	[Fact]
