@@ -252,7 +252,16 @@ public class GameState
 			return null;
 		}
 		// Read as UTF-16 to match the encoding Save writes; the two must change together.
-		GameState state = JsonUtility.FromJson<GameState>(System.IO.File.ReadAllText(Path, System.Text.Encoding.Unicode));
+		GameState state;
+		try
+		{
+			state = JsonUtility.FromJson<GameState>(System.IO.File.ReadAllText(Path, System.Text.Encoding.Unicode));
+		}
+		catch (ArgumentException)
+		{
+			// Not valid JSON: Instance falls back to a fresh state.
+			return null;
+		}
 		if (state != null) {
 			state.Sanitize();
 		}

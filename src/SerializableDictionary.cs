@@ -49,8 +49,8 @@ public class SerializableDictionary<T, K> : IDictionary<T, K>, ISerializationCal
 		initialized = false;
 		dictionary.Clear();
 		
-		// Assumes keys and values have the same length; a duplicate key keeps the later value.
-		for(int i = 0; i < keys.Count; i++)
+		// Keys past the end of the value list are dropped; a duplicate key keeps the later value.
+		for(int i = 0; i < Mathf.Min(keys.Count, values.Count); i++)
 		{
 			dictionary[keys[i]] = values[i];
 		}

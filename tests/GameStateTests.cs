@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using UnityEngine;
 using Xunit;
 
 /// <summary>GameState's rules, in-process, each test with its own save folder.</summary>
@@ -90,6 +93,24 @@ public class GameStateTests : IDisposable
 		Assert.Equal(1500, state.GetScore("Lunar"));
 		Assert.NotNull(first);
 		Assert.NotEqual(first, hash());
+	}
+
+	[Fact]
+	public void LoadKeepsPairedEntriesAndStartsAfreshFromAnUnreadableFile()
+	{
+		var level = Level("Funtown/Funtown01");
+		GameState.Instance.Update(level, 2, false);
+		var path = Path.Combine(Application.persistentDataPath, "savegame.json");
+		var text = File.ReadAllText(path, Encoding.Unicode);
+		Assert.Contains("\"Worlds\":{\"keys\":[]", text);
+		// A world key without a value.
+		File.WriteAllText(path, text.Replace("\"Worlds\":{\"keys\":[]", "\"Worlds\":{\"keys\":[\"Extra\"]"), Encoding.Unicode);
+		instance.SetValue(null, null);
+		Assert.Equal(2, GameState.Instance.CoinCount(level));
+		// Cut short.
+		File.WriteAllText(path, text.Substring(0, text.Length / 2), Encoding.Unicode);
+		instance.SetValue(null, null);
+		Assert.Equal(0, GameState.Instance.CoinCount(level));
 	}
 
 	[Fact]

@@ -25,7 +25,12 @@ namespace UnityEngine
         };
 
         public static string ToJson(object obj, bool prettyPrint = false) { return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings); }
-        public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json, settings); }
+        // As in Unity, text that does not parse throws an ArgumentException.
+        public static T FromJson<T>(string json)
+        {
+            try { return JsonConvert.DeserializeObject<T>(json, settings); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
 
         class FieldResolver : DefaultContractResolver
         {
