@@ -1209,10 +1209,8 @@ public abstract class Player : Rollider
                                 if (Social.localUser.authenticated)
                                     Social.ReportScore(newScore, GoogleBoards[talky.Current.WorldName], delegate (bool a) { Debug.Log("Score set: " + a); });
                                 GameState.Instance.SetScore(talky.Current.WorldName, newScore);
-                                // The points shown here use only this level's coins and deaths,
-                                // while the counts before × are the run totals.
-                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (coins) + "</color>" + " × " + atomPerDeath + " = " + (BankedPoints * atomPerDeath);
-                                score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color>" + " × " + deathPerDeath + " = " + (LevelDeaths * deathPerDeath);
+                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (coins) + "</color>" + " × " + atomPerDeath + " = " + (coins * atomPerDeath);
+                                score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color>" + " × " + deathPerDeath + " = " + (deaths * deathPerDeath);
                                 score.AtomikLabel.text = ScriptLocalization.Misc.TrialTotalAtomiks.ToUpper();
                                 score.DeathLabel.text = ScriptLocalization.Misc.TrialTotalDeaths.ToUpper();
                                 score.LevelScore.text = ScriptLocalization.Misc.TotalScore.ToUpper() + " <color=#7DFFA8FF>" + string.Format("{0:N0}", newScore) + "</color>";
