@@ -829,7 +829,7 @@ public abstract class Player : Rollider
             {
                 // The end-of-death sound is timed to start 23 steps before the rewind finishes. If
                 // the rewind is shorter than that, it plays at once.
-                if (checkframe == Mathf.Min(FlyTime, 23))
+                if (checkframe == Mathf.Min(FlyTime, lastcheckframe + 23))
                 {
                     deathend.Play();
                 }
