@@ -800,9 +800,8 @@ public class MenuCam : MonoBehaviour
             pb.SetColor("_Color", new Color(bright, bright, bright, bright));
             Worlds[i].Widget.SetPropertyBlock(pb);
             Worlds[i].Widget.transform.position = wpos[i] + Vector3.up * (Upush - Dpush) * .5f;
-            // In the demo, the lock test uses the camera index, not i, so every card shows locked
-            // while the camera is on either of the last two worlds.
-            if (Worlds[i].talky.CoinThreshold > collectedCoins || ((Demo && (index == Worlds.Count - 2 || index == Worlds.Count - 3))))
+            // In the demo, the last two worlds show locked.
+            if (Worlds[i].talky.CoinThreshold > collectedCoins || ((Demo && (i == Worlds.Count - 2 || i == Worlds.Count - 3))))
             {
                 Worlds[i].Widget.sprite = Lock;
             }
