@@ -154,7 +154,8 @@ public class MenuCam : MonoBehaviour
         }
         latest = LogoCount;
         SunSize = Sun.localScale;
-        InControl.InputManager.OnActiveDeviceChanged += d => Player.gamepad = true;
+        InControl.InputManager.OnActiveDeviceChanged -= Player.PadUsed;
+        InControl.InputManager.OnActiveDeviceChanged += Player.PadUsed;
         BasicLevelSelect.Continuing = false;
         Time.timeScale = 1;
         if (!Debug.isDebugBuild)

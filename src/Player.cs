@@ -319,6 +319,15 @@ public abstract class Player : Rollider
         return instance;
     }
 
+    /// <summary>
+    /// The one handler for InputManager.OnActiveDeviceChanged, so that adding it again on each
+    /// scene load after removing it never stacks copies.
+    /// </summary>
+    public static void PadUsed(InputDevice device)
+    {
+        gamepad = true;
+    }
+
     void OnEnable()
     {
         // Only the player prefab whose gun matches CurrentGun stays active and becomes the
@@ -364,7 +373,8 @@ public abstract class Player : Rollider
             go.transform.SetParent(transform, false);
             shots[i] = go.GetComponent<AudioSource>();
         }
-        InputManager.OnActiveDeviceChanged += delegate { gamepad = true; };
+        InputManager.OnActiveDeviceChanged -= PadUsed;
+        InputManager.OnActiveDeviceChanged += PadUsed;
         StartTime = Time.time;
         instance = this;
         talky = FindObjectOfType<Talky>();
