@@ -1131,7 +1131,7 @@ public abstract class Player : Rollider
                 EnergyBlobRate -= 1F / (EnergyBlobLength * 60);
                 EnergyBlobRate = Mathf.Clamp01(EnergyBlobRate);
                 spriterenderer.enabled = dead || (invincible > 0 ? frame % 2 == 0 : true);
-                X();
+                KeepPace();
                 GunLoop();
                 var drag = vel.y * vel.y * yfriction * Mathf.Sign(vel.y);
                 vel.y -= drag;
@@ -1486,7 +1486,7 @@ public abstract class Player : Rollider
         waterColor = ColorPalette.Sample(9, 0);
         ColorPalette.Blend(next.Palette, f);
     }
-    public void X()
+    public void KeepPace()
     {
         var back = camera.levelPoint.x - ScreenEdge;
         var half = camera.levelPoint.x - ScreenEdge / 2;
