@@ -1199,8 +1199,8 @@ public abstract class Player : Rollider
                         var afterUnlocks = Talky.UnlockedWorlds();
                         var newUnlock = afterUnlocks.Except(beforeUnlocks).FirstOrDefault();
 
-                        var atomPerDeath = 200;
-                        var deathPerDeath = -100;
+                        var pointsPerAtomik = 200;
+                        var pointsPerDeath = -100;
                         var marathonMode = false;
                         if (MenuCam.Mode == GameMode.Trial)
                         {
@@ -1208,8 +1208,8 @@ public abstract class Player : Rollider
                             var deaths = TotalDeaths + LevelDeaths;
                             // The marathon score is 200 per coin minus 100 per death. For example,
                             // 30 coins and 4 deaths give 6000 - 400 = 5600.
-                            var newScore = coins * atomPerDeath + deaths * deathPerDeath;
-                            var levelScore = BankedPoints * atomPerDeath + LevelDeaths * deathPerDeath;
+                            var newScore = coins * pointsPerAtomik + deaths * pointsPerDeath;
+                            var levelScore = BankedPoints * pointsPerAtomik + LevelDeaths * pointsPerDeath;
                             // Index 39 is the fortieth level, where the marathon run ends and the
                             // score is reported to the world's leaderboard.
                             if (talky.IndexOf(talky.Current) == 39)
@@ -1219,8 +1219,8 @@ public abstract class Player : Rollider
                                 if (Social.localUser.authenticated)
                                     Social.ReportScore(newScore, GoogleBoards[talky.Current.WorldName], delegate (bool a) { Debug.Log("Score set: " + a); });
                                 GameState.Instance.SetScore(talky.Current.WorldName, newScore);
-                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (coins) + "</color>" + " × " + atomPerDeath + " = " + (coins * atomPerDeath);
-                                score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color>" + " × " + deathPerDeath + " = " + (deaths * deathPerDeath);
+                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (coins) + "</color>" + " × " + pointsPerAtomik + " = " + (coins * pointsPerAtomik);
+                                score.DeathScore.text = "<color=#7DFFA8FF>" + (deaths) + "</color>" + " × " + pointsPerDeath + " = " + (deaths * pointsPerDeath);
                                 score.AtomikLabel.text = ScriptLocalization.Misc.TrialTotalAtomiks.ToUpper();
                                 score.DeathLabel.text = ScriptLocalization.Misc.TrialTotalDeaths.ToUpper();
                                 score.LevelScore.text = ScriptLocalization.Misc.TotalScore.ToUpper() + " <color=#7DFFA8FF>" + string.Format("{0:N0}", newScore) + "</color>";
@@ -1229,8 +1229,8 @@ public abstract class Player : Rollider
                             }
                             else
                             {
-                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (BankedPoints) + "</color>" + " × " + atomPerDeath + " = " + (BankedPoints * atomPerDeath);
-                                score.DeathScore.text = "<color=#7DFFA8FF>" + (LevelDeaths) + "</color>" + " × " + deathPerDeath + " = " + (LevelDeaths * deathPerDeath);
+                                score.AtomikScore.text = "<color=#7DFFA8FF>" + (BankedPoints) + "</color>" + " × " + pointsPerAtomik + " = " + (BankedPoints * pointsPerAtomik);
+                                score.DeathScore.text = "<color=#7DFFA8FF>" + (LevelDeaths) + "</color>" + " × " + pointsPerDeath + " = " + (LevelDeaths * pointsPerDeath);
                                 score.AtomikLabel.text = ScriptLocalization.Misc.TrialAtomiks.ToUpper();
                                 score.DeathLabel.text = ScriptLocalization.Misc.TrialDeaths.ToUpper();
                                 score.LevelScore.text = ScriptLocalization.Misc.LevelScore.ToUpper() + " <color=#7DFFA8FF>" + string.Format("{0:N0}", levelScore) + "</color>";
