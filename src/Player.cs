@@ -1322,9 +1322,9 @@ public abstract class Player : Rollider
                             {
                                 SetAchievement("BONUS_LAVA");
                             }
-                            int perfect = 0;
-                            int continuous = 0;
-                            GameState.Instance.Stats(ref perfect, ref continuous);
+                            int deaths = 0;
+                            int atomiks = 0;
+                            GameState.Instance.Stats(ref deaths, ref atomiks);
                         }
 
                         if (newUnlock != null && !MenuCam.Demo)
