@@ -692,7 +692,7 @@ public abstract class Player : Rollider
         water |= ((dir & 2) != 0);
         var invincible = this.invincible > 0;
         // Touching water hurts unless the player is invincible. The position is kept this frame
-        // whether or not the hit was fatal, because line 663 assigns it anyway.
+        // whether or not the hit was fatal, because the next lines assign it anyway.
         if (water && !invincible && !Hit()) transform.position = pos;
 
         if (vel.y > maxVel) vel = new Vector2(vel.x, maxVel);
