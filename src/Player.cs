@@ -1632,7 +1632,7 @@ public abstract class Player : Rollider
         #region ColorRotation
         if (dead && DeathHold > 0)
         {
-            float a = 1 - Mathf.Clamp01((float)DeathHold / (float)DeathTime);
+            float a = 1 - Mathf.Clamp01((float)DeathHold / DeathTime);
             var bg = new Color(0xFF / 255f, 0x00 / 255f, 0x64 / 255f);
             ColorPalette.ColorWipe(bg, a, screen);
         }
