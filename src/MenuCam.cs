@@ -597,8 +597,6 @@ public class MenuCam : MonoBehaviour
                 angle = index = latest;
                 pos = Worlds[index].GetComponent<Transform>().transform.position;
             }
-            var level = index >= LogoCount && index < Worlds.Count - 1;
-            var enoughCoins = level && !(collectedCoins < Worlds[index].talky.CoinThreshold);
             if (Runput.BACK)
             {
                 if (index == LogoCount - 1)

@@ -165,7 +165,6 @@ public class MobileLevelSelect : BasicLevelSelect
             }
 			else
             {
-                var point = touch.position;
                 // Counts as a tap only if it was short (under 0.5 s), barely moved (under 10 px),
                 // the list was nearly still and it landed in the middle half of the screen.
                 if (touch.deltaPosition.magnitude < 10 && touchtime < 0.5f && touchdist < 10 && Mathf.Abs(rect.velocity.y) < 100 && touch.position.y > Screen.height / 4f && touch.position.y < (Screen.height * 3 / 4f))

@@ -41,8 +41,7 @@ public abstract class Player : Rollider
         }
         set
         {
-            var vec = Vector3.right * (value ? 0.0625f : 0);
-            spriterenderer.transform.localPosition = vec;
+            spriterenderer.transform.localPosition = Vector3.right * (value ? 0.0625f : 0);
             Shader.SetGlobalFloat("_Jitter", value ? 1 : 0);
         }
     }
@@ -451,7 +450,6 @@ public abstract class Player : Rollider
         Notification = score.WorldMessage;
         NotificationBox = (MenuCam.Mode == GameMode.Trial) ? score.TrialBox.transform as RectTransform : Notification.transform.parent.transform as RectTransform;
         lastInput = Time.time;
-        Shader shader = Shader.Find("Sprites/RunGun");
         Application.targetFrameRate = 60;
 
         m.SetInitialState(talky.Current);
@@ -550,7 +548,6 @@ public abstract class Player : Rollider
         var upwarp = false;
         var cam = camera.locked;
         var f = flip;
-        var destroyed = m.palette.types;
         var pos = transform.position + vel * DeltaTime;
         var oldpos = transform.position;
         var h = 22;
@@ -1029,8 +1026,7 @@ public abstract class Player : Rollider
         }
         SetPalette(camera.levelPoint);
         var s = Mathf.Sin(Time.time * 6);
-        HSBColor myColor;
-        myColor = new HSBColor();
+        var myColor = new HSBColor();
         hue += dead ? 0.2f : 0.1f;
         hue %= 1;
         myColor.h = hue;
@@ -1097,8 +1093,6 @@ public abstract class Player : Rollider
         if (Paused)
         {
             Pausing += ScreenRate;
-
-            var a = Mathf.Clamp01(Pausing / 0.3F);
         }
         else
         {
