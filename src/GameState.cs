@@ -208,9 +208,6 @@ public class GameState
 			if (instance == null)
 			{
 				instance = Load();
-				if (instance!= null)
-				{
-				}
 			}
 			if (instance == null)
 			{

@@ -434,20 +434,11 @@ public class MenuCam : MonoBehaviour
         // whose scores have arrived, with a rank, and while no load is running.
         var canboard = index >= LogoCount && index < Worlds.Count - 1 && Mode == GameMode.Trial && online && GameState.Instance.HasRank(Worlds[index].talky.WorldName) && load == null;
 
-        bool hideButton = false;
-        {
-            GooglePlayWindowVisible = GPGWindow.gameObject.activeInHierarchy;
-
-
-        }
-        {
-            hideButton = true;
-
-        }
+        GooglePlayWindowVisible = GPGWindow.gameObject.activeInHierarchy;
         GPG.interactable = !GooglePlayWindowVisible;
 
         Leaderboard.enabled = canboard;
-        GPG.gameObject.SetActive(hideButton && !(index < LogoCount));
+        GPG.gameObject.SetActive(!(index < LogoCount));
         // Once the leaderboard can show, it also needs the button held or the board touched.
         canboard &= Runput.LEADER || LeaderboardThing.Touched;
         leader = Mathf.SmoothDamp(leader, canboard ? 1 : 0, ref leadervel, .1f);
@@ -840,11 +831,7 @@ public class MenuCam : MonoBehaviour
             }
             else if (Mode == GameMode.Trial)
             {
-                bool localAuth = false;
-                {
-                    localAuth = Social.localUser.authenticated;
-                }
-                if (localAuth && online)
+                if (Social.localUser.authenticated && online)
                 {
                     var extra = BasicLevelSelect.Highlight(BasicLevelSelect.Lookup("tab", true) + (Player.gamepad ? " / " + BasicLevelSelect.Lookup(Runput.isPlayStation ? "triangle" : "y") : string.Empty));
                     var rank = GameState.Instance.GetRank(Worlds[index].talky.WorldName);
