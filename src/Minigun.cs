@@ -55,14 +55,14 @@ public class Minigun : Player
                                 Fire(downBulletSys);
                                 // Downward shots step through five sources by 1 and stop the one
                                 // three ahead, so a few overlap while older ones are cut off.
-                                curshot = (curshot + 1) % 5;
+                                curshot = (curshot + 1) % shootsounds;
                                 AudioSource source = shots[curshot];
                                 // Each downward shot raises pitch by 0.1; below it decays by
                                 // 0.05/bulletFrequency per frame within 0.5 to 1.25.
                                 shotpitch += .1f;
                                 source.pitch = shotpitch;
                                 source.Play();
-                                shots[(curshot + 3) % 5].Stop();
+                                shots[(curshot + 3) % shootsounds].Stop();
                                 DownShootClock++;
                                 downshootframes = 2;
                             }
@@ -75,11 +75,11 @@ public class Minigun : Player
                                 if (flash != null) flash.Emit(1);
                             }
                             // Forward shots step by 2 and reset pitch to 1.
-                            curshot = (curshot + 2) % 5;
+                            curshot = (curshot + 2) % shootsounds;
                             AudioSource source = shots[curshot];
                             source.pitch = shotpitch = 1;
                             source.Play();
-                            shots[(curshot + 4) % 5].Stop();
+                            shots[(curshot + 4) % shootsounds].Stop();
                             ShootClock++;
                             shootframes = 2;
                         }

@@ -141,7 +141,7 @@ public abstract class Player : Rollider
     [NonSerialized]
     public List<POI> checkpoints = new List<POI>();
     protected List<POI> palettes;
-    protected AudioSource[] shots = new AudioSource[5];
+    protected AudioSource[] shots = new AudioSource[shootsounds];
     protected int curshot;
     protected float shotpitch = 1;
     private Vector3 smax;
@@ -366,7 +366,7 @@ public abstract class Player : Rollider
         spriterenderer.transform.localPosition = Vector3.zero;
         centerOffset = collider2D.bounds.center - transform.position;
         shots[0] = shootsound;
-        for (int i = 1; i < 5; i++)
+        for (int i = 1; i < shootsounds; i++)
         {
             var go = Instantiate(shootsound.gameObject);
             go.transform.SetParent(transform, false);
