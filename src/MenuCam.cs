@@ -73,7 +73,7 @@ public class MenuCam : MonoBehaviour
                 {
                     // Stores whether sign-in failed so Start does not prompt again on the next
                     // launch.
-                    PlayerPrefs.SetString(dec, (!b).ToString());
+                    PlayerPrefs.SetString(DeclinedLoginKey, (!b).ToString());
                     GameState.Instance.SetScores();
                     if (b)
                     {
@@ -103,7 +103,7 @@ public class MenuCam : MonoBehaviour
             GPGWindow.gameObject.SetActive(false);
             // Signing out is recorded as declined so Start does not sign the player back in
             // automatically.
-            PlayerPrefs.SetString(dec, true.ToString());
+            PlayerPrefs.SetString(DeclinedLoginKey, true.ToString());
         });
         GiantDismissButton.onClick.AddListener(() =>
         {
@@ -136,10 +136,10 @@ public class MenuCam : MonoBehaviour
         Section.SetTexture("_Workaround", I2.Loc.LocalizationManager.FindAsset(I2.Loc.ScriptLocalization.Images.ActCard) as Texture);
         GooglePlayGames.PlayGamesPlatform.Activate();
 
-        // A stored "True" under dec means the player declined sign-in earlier, so the automatic
-        // prompt is skipped. The callback stores the inverse of success, so a failed sign-in
-        // suppresses later prompts.
-        if (Social.localUser.authenticated || PlayerPrefs.GetString(dec) == true.ToString())
+        // A stored "True" under DeclinedLoginKey means the player declined sign-in earlier, so the
+        // automatic prompt is skipped. The callback stores the inverse of success, so a failed
+        // sign-in suppresses later prompts.
+        if (Social.localUser.authenticated || PlayerPrefs.GetString(DeclinedLoginKey) == true.ToString())
         {
             GameCenter = true;
             GameState.Instance.SetScores();
@@ -148,7 +148,7 @@ public class MenuCam : MonoBehaviour
         {
             Social.localUser.Authenticate(b =>
             {
-                PlayerPrefs.SetString(dec, (!b).ToString());
+                PlayerPrefs.SetString(DeclinedLoginKey, (!b).ToString());
                 GameState.Instance.SetScores();
             });
         }
@@ -329,7 +329,7 @@ public class MenuCam : MonoBehaviour
     public Button GiantDismissButton;
     bool GooglePlayWindowVisible;
 
-    public static string dec = "DeclinedLogin";
+    public static string DeclinedLoginKey = "DeclinedLogin";
 
     static int applied = 2;
 
@@ -552,7 +552,7 @@ public class MenuCam : MonoBehaviour
         // trial is not unlocked or leaderboards are off. It indexes TrialUnlocked by the camera
         // index, so that array must be at least Worlds.Count long.
         var modes = Demo ? 0 : (TrialUnlocked[index] && Leaderboards) ? 1 : 0;
-        int i2 = (int)Mode;
+        int modeIndex = (int)Mode;
         if (load == null)
         {
             var gesture = Gestures();
@@ -641,7 +641,7 @@ public class MenuCam : MonoBehaviour
             }
             else if (Runput.DOWN || gesture == Gesture.Down)
             {
-                i2--;
+                modeIndex--;
                 Dpush = 1;
                 if (modes == 0)
                 {
@@ -654,7 +654,7 @@ public class MenuCam : MonoBehaviour
             }
             else if (Runput.UP || gesture == Gesture.Up)
             {
-                i2++;
+                modeIndex++;
                 Upush = 1;
                 if (modes == 0)
                 {
@@ -680,18 +680,18 @@ public class MenuCam : MonoBehaviour
                                 var world = Worlds[index].talky.WorldName;
                                 CurrentWorld = world;
                                 NewUnlock = null;
-                                var level2 = Mode != GameMode.Trial ? GameState.Instance.GetCurrent(world) : null;
+                                var levelName = Mode != GameMode.Trial ? GameState.Instance.GetCurrent(world) : null;
                                 Player.TotalCoins = Player.TotalDeaths = 0;
                                 // Falls back to the world's first level when there is no saved
                                 // level, or it is not in the build. Trial mode always takes this
-                                // path because level2 is null.
-                                if (!Application.CanStreamedLevelBeLoaded(level2) || string.IsNullOrEmpty(level2))
+                                // path because levelName is null.
+                                if (!Application.CanStreamedLevelBeLoaded(levelName) || string.IsNullOrEmpty(levelName))
                                 {
-                                    level2 = Talky.AllLevels.Where(l => l.WorldName == world).FirstOrDefault().FullName;
+                                    levelName = Talky.AllLevels.Where(l => l.WorldName == world).FirstOrDefault().FullName;
                                 }
                                 Talky.CurrentWorld = world;
-                                Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == level2).Gun;
-                                load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(level2);
+                                Player.CurrentGun = Talky.AllLevels.First(l => l.FullName == levelName).Gun;
+                                load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(levelName);
                                 // Activation is held back until the white fade finishes, so the
                                 // menu keeps running while the scene loads.
                                 load.allowSceneActivation = false;
@@ -704,7 +704,7 @@ public class MenuCam : MonoBehaviour
                                 // of loading.
                                 Social.localUser.Authenticate(b =>
                                 {
-                                    PlayerPrefs.SetString(dec, (!b).ToString());
+                                    PlayerPrefs.SetString(DeclinedLoginKey, (!b).ToString());
                                     if (b)
                                     {
                                         GameState.Instance.SetScores();
@@ -726,10 +726,10 @@ public class MenuCam : MonoBehaviour
                 }
             }
             // Wraps the vertical selection into the range of available modes. With modes = 0 the
-            // result is always 0, so up/down only plays the locked sound. With modes = 1, i2 = -1
-            // gives (-1+1+1)%2 = 1 and i2 = 2 gives (2+2)%2 = 0, so the selection cycles between
-            // the first two modes.
-            Mode = (GameMode)((i2 + modes + 1) % (modes + 1));
+            // result is always 0, so up/down only plays the locked sound. With modes = 1,
+            // modeIndex = -1 gives (-1+1+1)%2 = 1 and modeIndex = 2 gives (2+2)%2 = 0, so the
+            // selection cycles between the first two modes.
+            Mode = (GameMode)((modeIndex + modes + 1) % (modes + 1));
             // Once past the logo cards, index is kept inside the world list.
             index = index >= LogoCount ? Mathf.Clamp(index, 1, Worlds.Count - 1) : index;
             pos = Vector3.SmoothDamp(pos, Worlds[index].transform.position, ref vel, .1f);
@@ -744,17 +744,17 @@ public class MenuCam : MonoBehaviour
             {
                 // The fade lasts 0.5 s. The end sound plays halfway through and the scene
                 // activates once the fade is fully white.
-                var id = (Time.time - fadeWhite) / .5f;
-                box = Color.white * Mathf.Clamp01(id);
+                var progress = (Time.time - fadeWhite) / .5f;
+                box = Color.white * Mathf.Clamp01(progress);
                 box.a = 1;
-                if (id > .5f && !endplayed)
+                if (progress > .5f && !endplayed)
                 {
                     endplayed = true;
                     loadend.Play();
                     loadstart.Stop();
                 }
                 ColorPalette.Add(box, 0);
-                if (id > 1)
+                if (progress > 1)
                 {
                     MenuCam.FadeIn = 1;
                     load.allowSceneActivation = true;
