@@ -586,7 +586,7 @@ public class MenuCam : MonoBehaviour
             if (index == 0 && Playing)
             {
                 angle = index = latest;
-                pos = Worlds[index].GetComponent<Transform>().transform.position;
+                pos = Worlds[index].transform.position;
             }
             if (Runput.BACK)
             {

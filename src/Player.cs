@@ -448,7 +448,7 @@ public abstract class Player : Rollider
         levelselect.BuildMenu();
         score = FindObjectOfType<Tally>();
         Notification = score.WorldMessage;
-        NotificationBox = (MenuCam.Mode == GameMode.Trial) ? score.TrialBox.transform as RectTransform : Notification.transform.parent.transform as RectTransform;
+        NotificationBox = (MenuCam.Mode == GameMode.Trial) ? score.TrialBox.transform as RectTransform : Notification.transform.parent as RectTransform;
         lastInput = Time.time;
         Application.targetFrameRate = 60;
 
