@@ -1399,7 +1399,7 @@ public abstract class Player : Rollider
                 ColorPalette.Shift(Mathf.Clamp01(FlashAmmount));
                 if (camera.locked)
                 {
-                    ColorPalette.Multiply(Color.LerpUnclamped(Color.white, new Color(1, regulargravity, 1), EnergyBlobRate));
+                    ColorPalette.Multiply(Color.LerpUnclamped(Color.white, new Color(1, 1.5f, 1), EnergyBlobRate));
                     ColorPalette.Add(new Color(0.6980392156862745f, 0.8745098039215686f, 0f) * Mathf.Clamp01((EnergyBlobRate - 0.5F) / 0.5F) * 0.4f);
                 }
                 ColorPalette.Add(Color.red * invincible);
