@@ -27,7 +27,7 @@ public class GameState
     public static bool NewScores;
 
     private Queue<string> worldsToScore;
-    private string curworldupload;
+    private string loadingWorld;
 
 	public GameState()
 	{
@@ -99,21 +99,21 @@ public class GameState
     {
         if (worldsToScore != null && worldsToScore.Any())
         {
-            curworldupload = worldsToScore.Dequeue();
-            if(!Worlds.ContainsKey(curworldupload)) {
-                Worlds[curworldupload] = new WorldState();
+            loadingWorld = worldsToScore.Dequeue();
+            if(!Worlds.ContainsKey(loadingWorld)) {
+                Worlds[loadingWorld] = new WorldState();
             }
-            // Captured in a local because curworldupload changes on the next dequeue, before these
+            // Captured in a local because loadingWorld changes on the next dequeue, before these
             // callbacks run.
-            var w = curworldupload;
+            var w = loadingWorld;
             ILeaderboard board = Social.CreateLeaderboard();
             board.id = Player.GoogleBoards[w];
             Debug.LogError("Loading " + board.id);
             board.userScope = UserScope.Global;
-            Range _range = default(Range);
-            _range.count = 10;
-            _range.from = 1;
-            board.range = _range;
+            Range range = default(Range);
+            range.count = 10;
+            range.from = 1;
+            board.range = range;
             board.timeScope = TimeScope.AllTime;
             board.LoadScores((bool loaded) =>
             {
@@ -146,9 +146,9 @@ public class GameState
                         Debug.LogError("Loading friends" + board.id);
                         // Range is a struct, so changing the copy has no effect until it is
                         // assigned back to board.range.
-                        _range.count = 5;
-                        _range.from = 1;
-                        board.range = _range;
+                        range.count = 5;
+                        range.from = 1;
+                        board.range = range;
                         board.timeScope = TimeScope.AllTime;
                         board.userScope = UserScope.FriendsOnly;
                         board.LoadScores((loadedf) =>
