@@ -847,14 +847,13 @@ public abstract class Player : Rollider
                 // height. This smooths the rewind and makes it settle on the spawn height.
                 deathAvg.y += (points[checkframe].y - deathAvg.y) * 0.1f;
                 deathAvg.y += (checkpoints[playerCheck].transform.position.y - deathAvg.y) * 0.1f;
-                Vector3 pos = deathAvg;
                 var i = Mathf.Abs(a - 0.5f) * 2;
                 var c = Color.white * (0.8f + i * i / 5f);
                 c.a = 1;
                 ColorPalette.Multiply(c, 0);
                 Shader.SetGlobalFloat("_FlashMix", 1 - a);
-                transform.position = pos;
-                camera.levelPoint = pos;
+                transform.position = deathAvg;
+                camera.levelPoint = deathAvg;
             }
             else
             {
@@ -1170,7 +1169,6 @@ public abstract class Player : Rollider
                     if (firstCheckFrame == 0) firstCheckFrame = checkframe;
                     BankedPoints += CurrentPoints;
                     CurrentPoints = 0;
-                    var checkpoint = checkpoints[playerCheck];
                     frame = 0;
                     EndLevelPoint = new Vector3(camera.levelPoint.x + hvel * SmoothCam.endtime, Center.y);
                     // The last checkpoint is the level goal. Counts are taken before and after
