@@ -1,4 +1,4 @@
-// The start: plays the host's part (what Unity does for these scripts). It builds each scene in code (Scenes.cs),
+// Plays the host's part (what Unity does for these scripts). It builds each scene in code (Scenes.cs),
 // runs the frame loop at 60 game frames a second as fast as it can, feeds it one line of standard input per
 // frame and prints each scene load, every change of a visible Text, and the Debug / stand-in service lines.
 using System;

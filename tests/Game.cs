@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs the start (example/) as a user would: a fresh process fed input lines, with its own save folder.
+/// Runs the host program (example/) as a user would: a fresh process fed input lines, with its own save folder.
 /// </summary>
 public class Game
 {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Playing a level: through the start, and the level rules in-process.</summary>
+/// <summary>Playing a level: through the host program, and the level rules in-process.</summary>
 public class LevelTests
 {
 	const string ToFuntown = "Return\n\nReturn\n\nReturn\n\nRightArrow\n30:\nReturn\n60:\n";

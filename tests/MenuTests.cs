@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The menu through the start: cards, starting a world, modes, sign-in, boards, the marathon.</summary>
+/// <summary>The menu through the host program: cards, starting a world, modes, sign-in, boards, the marathon.</summary>
 public class MenuTests
 {
 	const string ToTitle = "Return\n\nReturn\n\nReturn\n\n";

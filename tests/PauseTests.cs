@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The pause / level select menu through the start, and its rules in-process.</summary>
+/// <summary>The pause / level select menu through the host program, and its rules in-process.</summary>
 public class PauseTests : IDisposable
 {
 	const string ToLevel = "Return\n\nReturn\n\nReturn\n\nRightArrow\n30:\nReturn\n60:\n";
