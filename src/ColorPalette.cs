@@ -162,7 +162,7 @@ public static class ColorPalette
         Derive(1, c => Hue(c, offset, 0));
         Derive(2, c => new Color(c.r * water.r, c.g * water.g, c.b * water.b, c.a));
         Derive(3, c => Hue(new Color(c.r * water.r, c.g * water.g, c.b * water.b, c.a), offset, 0));
-        for (int s = 1; s < 4; s++) Derive(s, s, c => c, fade);
+        for (int s = 1; s < Screens; s++) Derive(s, s, c => c, fade);
     }
 
     /// <summary>
